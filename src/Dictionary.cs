@@ -1,0 +1,9 @@
+/// <summary>
+/// Empty generic type with only a parameterless constructor.
+/// </summary>
+internal class Dictionary<T>
+{
+    public Dictionary()
+    {
+    }
+}

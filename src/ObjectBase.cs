@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty base type with no members of its own.
+/// </summary>
+public class ObjectBase
+{
+}
