@@ -206,7 +206,7 @@ public class ADManager : MonoBehaviour
         }
     }
 
-    public void SetAdRect(int x, int y, int width, int height,bool isup)
+    public void SetAdRect(int x, int y, int width, int height,bool isup = false)
     {
         if (nbObj != null)
         {

@@ -10,7 +10,7 @@ public static class JsonExtension
     /// </summary>
     public static string TryGetString(this JsonData self, string key, string defaultValue = "")
     {
-        if (self == null || false == self.Contains(key))
+        if (self == null || false == self.ContainsKey(key))
             return defaultValue;
 
         if (self[key] != null)

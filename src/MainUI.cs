@@ -1654,7 +1654,7 @@ public class MainUI : BaseUIForm
         };
     }
 
-    public void FishSpeedUp(int time, bool isInit)
+    public void FishSpeedUp(int time, bool isInit = false)
     {
         _speedBtn.gameObject.SetActive(UserInfoModel.Instance.TodayEventGetCount < UserInfoModel.Instance.MaxDayEventCount);
         // When no speed-up is active, or on init, SpeedUpTime becomes the timestamp of now + time

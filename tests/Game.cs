@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using UIGF;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Test helper: one game-server stand-in on a free loopback port, a fresh persistentDataPath per
+    /// launch, the main scene loaded through the player's own scene code, and frames stepped until a
+    /// condition holds.
+    /// </summary>
+    public static class Game
+    {
+        static GameServer.Server _server;
+        public static GameServer.Server Server => _server ??= GameServer.Server.Start(0, 1);
+        public static string DataPath { get; private set; }
+
+        /// <summary>
+        /// Starts the game as a new process would: statics back to their first values, the scene
+        /// loaded. keepData relaunches on the same device (saved login and layout).
+        /// </summary>
+        public static void Launch(bool keepData = false)
+        {
+            if (!keepData || DataPath == null)
+            {
+                DataPath = Path.Combine(Path.GetTempPath(), "fishgame-test-" + Guid.NewGuid().ToString("N"));
+                Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", Guid.NewGuid().ToString("N"));
+            }
+            Environment.SetEnvironmentVariable("UNITY_SERVER_BASE", Server.BaseUrl);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            UserInfoModel.Instance = null;
+            UserInfoModel.IsInCheck = true;
+            StartUI.ConfigCount = 0;
+            HonorUI.IsInHonor = false;
+            Player.Scene.Load();
+        }
+
+        /// <summary>
+        /// A new player signed in as a guest, on the main screen.
+        /// </summary>
+        public static MainUI SignInGuest()
+        {
+            Launch();
+            Assert.True(WaitUntil(() => Find("_btnLoginGuest") != null), "login buttons");
+            Tap("_btnLoginGuest");
+            Assert.True(WaitUntil(() => Form<MainUI>() != null && Find("StartUI(Clone)") == null), "main screen");
+            return Form<MainUI>();
+        }
+
+        public static bool WaitUntil(Func<bool> condition, float seconds = 30) => Player.Scene.WaitUntil(condition, seconds);
+
+        public static void Wait(float seconds) => Player.Scene.Wait(seconds);
+
+        public static GameObject Find(string name) => Player.Scene.Find(name);
+
+        public static T Form<T>() where T : BaseUIForm
+        {
+            var form = UIManager.Instance.GetExistsUiForm<T>();
+            return form != null && form.gameObject.activeInHierarchy ? form : null;
+        }
+
+        public static void Tap(string name)
+        {
+            var go = Find(name);
+            Assert.True(go != null, "no active " + name);
+            PointerInput.Tap(go);
+            Wait(0.2f);
+        }
+
+        /// <summary>
+        /// The tip pop-up's text while it shows, else null.
+        /// </summary>
+        public static string Tip()
+        {
+            var tips = UnityEngine.Object.FindObjectOfType<Tips>();
+            return tips != null && tips.gameObject.activeInHierarchy
+                ? string.Join(" ", tips.GetComponentsInChildren<Text>().Select(t => t.text))
+                : null;
+        }
+    }
+}
