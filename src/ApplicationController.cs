@@ -167,7 +167,7 @@ public class ApplicationController : MonoBehaviour
             yield return null;
         }
         if (LoadingObj != null)
-            LoadingObj.transform.DOKill();
+            Destroy(LoadingObj);
         GameManager.Instance.Init();
         startUI.LoadComplete();
     }

@@ -18,7 +18,8 @@ public enum VideoScene
     NormalReward,
     Event,
     QY,
-    Double,
+    // The doubling pop-ups' video is the normal reward video (ADManager loads only the three above).
+    Double = NormalReward,
 }
 
 /// <summary>

@@ -1945,7 +1945,7 @@ public class MainUI : BaseUIForm
             PlayerDataManager.UnopenChestCount = 0;
             string lastTimestamp = PlayerDataManager.LastOnlineTimeStamp;
             long cur = DateUtils.GetCurTimeStamp();
-            long intervalTimestamp = System.Convert.ToInt64(lastTimestamp) - cur;
+            long intervalTimestamp = cur - System.Convert.ToInt64(lastTimestamp);
             long showChestCount = intervalTimestamp / _chestInterval;
             showChestCount += tmpCh;
             if (showChestCount > 2)

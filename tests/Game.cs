@@ -24,20 +24,22 @@ namespace Tests
 
         /// <summary>
         /// Starts the game as a new process would: statics back to their first values, the scene
-        /// loaded. keepData relaunches on the same device (saved login and layout).
+        /// loaded. keepData relaunches on the same device (saved login and layout); server, when
+        /// given, answers instead of the shared one (e.g. one started with an update answer).
         /// </summary>
-        public static void Launch(bool keepData = false)
+        public static void Launch(bool keepData = false, GameServer.Server server = null)
         {
             if (!keepData || DataPath == null)
             {
                 DataPath = Path.Combine(Path.GetTempPath(), "fishgame-test-" + Guid.NewGuid().ToString("N"));
                 Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", Guid.NewGuid().ToString("N"));
             }
-            Environment.SetEnvironmentVariable("UNITY_SERVER_BASE", Server.BaseUrl);
+            Environment.SetEnvironmentVariable("UNITY_SERVER_BASE", (server ?? Server).BaseUrl);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             UserInfoModel.Instance = null;
             UserInfoModel.IsInCheck = true;
             StartUI.ConfigCount = 0;
+            StartUI.FirstLogin = true;
             HonorUI.IsInHonor = false;
             Player.Scene.Load();
         }
@@ -45,10 +47,10 @@ namespace Tests
         /// <summary>
         /// A new player signed in as a guest, on the main screen.
         /// </summary>
-        public static MainUI SignInGuest()
+        public static MainUI SignInGuest(GameServer.Server server = null)
         {
-            Launch();
-            Assert.True(WaitUntil(() => Find("_btnLoginGuest") != null), "login buttons");
+            Launch(false, server);
+            Assert.True(WaitUntil(() => Find("_objLogin") != null), "login buttons");
             Tap("_btnLoginGuest");
             Assert.True(WaitUntil(() => Form<MainUI>() != null && Find("StartUI(Clone)") == null), "main screen");
             return Form<MainUI>();

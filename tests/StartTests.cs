@@ -1,20 +1,281 @@
+using System.IO;
+using System.Linq;
+using LitJson;
+using Managers;
 using UnityEngine;
+using UnityEngine.UI;
+using Utils;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Jobs 1-9: start-up and sign-in.
+    /// Jobs 1-9: start-up and sign-in; the version answers, config count, saved login and the
+    /// response and JSON parsers they rest on.
     /// </summary>
     public class StartTests
     {
-        [Fact]
-        public void LaunchLoadsAndGuestLoginReachesMainScreen()
+        const string AgreeTip = "请阅读并同意用户协议和隐私政策";
+
+        static void LaunchToLogin(GameServer.Server server = null)
         {
-            var main = Game.SignInGuest();
-            Assert.NotNull(main);
-            Assert.False(string.IsNullOrEmpty(UserInfoModel.Instance.UserId));
-            Assert.Equal(UserInfoModel.Instance.UserId, PlayerDataManager.UserId);
+            Game.Launch(server: server);
+            Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
+        }
+
+        static void Type(string name, string text) => Game.Find(name).GetComponent<InputField>().text = text;
+
+        static string Text(string name) => Game.Find(name).GetComponent<Text>().text;
+
+        static void AssertMainScreen()
+        {
+            Assert.True(Game.WaitUntil(() => Game.Form<MainUI>() != null && Game.Find("StartUI(Clone)") == null), "main screen");
+        }
+
+        // Job 1
+        [Fact]
+        public void LaunchFillsLoadingBarLoadsFishAndChecksVersion()
+        {
+            Game.Launch();
+            Assert.True(Game.WaitUntil(() => Game.Find("_sldLoading") != null), "start screen");
+            var bar = Game.Find("_sldLoading").GetComponent<Slider>();
+            Assert.Equal(0, bar.value);
+            Assert.True(Game.WaitUntil(() => bar.value >= 100), "loading bar full");
+            Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
+            Assert.Null(Game.Find("_sldLoading"));
+            Assert.Equal("小虾米", GameManager.Instance.GetFishModelById(1).name);
+            // The version answer (update 0) goes on to config and login without the update prompt.
+            Assert.Null(Game.Form<UpdateUI>());
+        }
+
+        // Job 1, offline branch
+        [Fact]
+        public void OfflineLaunchWaitsWithTipAndLoaderUntilNetworkReturns()
+        {
+            Game.Launch();
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Assert.True(Game.WaitUntil(() => Game.Find("loading(Clone)") != null), "loader");
+            Assert.Equal("应用需要联网，请检查您的网络环境", Game.Tip());
+            Game.Wait(5);
+            Assert.Null(Game.Find("_objLogin"));
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
+        }
+
+        // Job 2 and the version answers: update 2 opens the prompt; "later" goes on, forced quits.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void UpdateAnswerOpensPromptThatContinuesOrQuits(bool force)
+        {
+            using var server = GameServer.Server.Start(0, 1, 2, force);
+            Game.Launch(server: server);
+            Assert.True(Game.WaitUntil(() => Game.Form<UpdateUI>() != null), "update prompt");
+            Assert.Equal(force ? "退出" : "下次更新", Text("_txtBtnCancel"));
+            Assert.Contains("1.0.3", Text("_txtNotice"));
+            Game.Tap("_btnCancel");
+            Assert.Equal(force, Application.QuitRequested);
+            Assert.Equal(force, Game.Form<UpdateUI>() != null);
+            Assert.Equal(!force, Game.WaitUntil(() => Game.Find("_objLogin") != null, 5));
+        }
+
+        // Job 3
+        [Fact]
+        public void RemoteConfigReplacesShippedTableBeforeLogin()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fishgame-config-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "fish.json"),
+                File.ReadAllText(Path.Combine(Game.Server.ConfigDir, "fish.json")).Replace("小虾米", "远程虾米"));
+            File.WriteAllText(Path.Combine(dir, "box.json"), File.ReadAllText(Path.Combine(Game.Server.ConfigDir, "box.json")));
+            using var server = GameServer.Server.Start(0, 1, configDir: dir);
+            LaunchToLogin(server);
+            Assert.Equal(0, StartUI.ConfigCount);
+            Assert.Equal("远程虾米", AssetManager.Instance.GetCommonJsonByPath("fish")[0].TryGetString("Name"));
+        }
+
+        // The config count: a download that failed or came back empty is not counted as arrived.
+        [Fact]
+        public void ConfigCountFallsOnlyForDownloadsWithContent()
+        {
+            LaunchToLogin();
+            var start = Object.FindObjectOfType<StartUI>();
+            StartUI.ConfigCount = 2;
+            start.DownloadConfig(null, "fish");
+            start.DownloadConfig("", "fish");
+            Assert.Equal(2, StartUI.ConfigCount);
+            start.DownloadConfig("[{\"LV\":1,\"Name\":\"新表\"}]", "fish");
+            Assert.Equal(1, StartUI.ConfigCount);
+            Assert.Equal("新表", AssetManager.Instance.GetCommonJsonByPath("fish")[0].TryGetString("Name"));
+        }
+
+        // Job 4 and the saved login
+        [Fact]
+        public void GuestLoginNeedsAgreementAndNextLaunchSignsInSilently()
+        {
+            LaunchToLogin();
+            Game.Tap("_tgReadContract");
+            Game.Tap("_btnLoginGuest");
+            Assert.Equal(AgreeTip, Game.Tip());
+            Game.Wait(1);
+            Assert.Null(Game.Form<MainUI>());
+
+            Game.Tap("_tgReadContract");
+            Game.Tap("_btnLoginGuest");
+            AssertMainScreen();
+            string uid = UserInfoModel.Instance.UserId;
+            Assert.False(string.IsNullOrEmpty(uid));
+
+            Game.Launch(keepData: true);
+            bool buttons = false;
+            Assert.True(Game.WaitUntil(() =>
+            {
+                buttons |= Game.Find("_objLogin") != null;
+                return Game.Form<MainUI>() != null;
+            }), "silent login");
+            Assert.False(buttons);
+            Assert.Equal(uid, UserInfoModel.Instance.UserId);
+        }
+
+        // Job 5
+        [Fact]
+        public void PhoneLoginChecksNumberCoolsDownAndComparesCode()
+        {
+            var log = new StringWriter();
+            var writer = TextWriter.Synchronized(log);
+            string Log()
+            {
+                lock (writer)
+                {
+                    return log.ToString();
+                }
+            }
+            Game.Server.Log = writer;
+            try
+            {
+                LaunchToLogin();
+                Game.Tap("_btnLoginPhone");
+                Assert.NotNull(Game.Form<BindPhoneUI>());
+                Assert.Equal("登 录", Text("_txtBtn"));
+                Type("_ifPhone", "1380013800");
+                Game.Tap("_btnCode");
+                Assert.Equal("请输入合法的手机号", Game.Tip());
+
+                Type("_ifPhone", "13800138000");
+                Game.Tap("_btnCode");
+                Assert.Equal("120s", Text("_txtCounter"));
+                Game.Wait(1.1f);
+                Assert.Equal("119s", Text("_txtCounter"));
+                Game.Tap("_btnCode");
+                // Each one-second step ends on a frame, so the count runs a little over 120 s.
+                Game.Wait(125);
+                Assert.Equal("获取验证码", Text("_txtCounter"));
+                Assert.Single(Log().Split('\n'), l => l.Contains("/api/sms/index"));
+
+                Type("_ifCode", "000000");
+                Game.Tap("BindPhoneUI/_btnBind");
+                Game.Wait(1);
+                Assert.Null(Game.Form<MainUI>());
+                Type("_ifCode", Log().Split("\"salt\":\"").Last().Substring(0, 6));
+                Game.Tap("BindPhoneUI/_btnBind");
+                AssertMainScreen();
+                Assert.Equal("13800138000", UserInfoModel.Instance.Phone);
+            }
+            finally
+            {
+                Game.Server.Log = null;
+            }
+        }
+
+        // Jobs 6 and 7
+        [Theory]
+        [InlineData("_btnQQLogin")]
+        [InlineData("_btnWXLogin")]
+        public void SdkLoginReachesMainScreenWithSdkNickname(string button)
+        {
+            System.Environment.SetEnvironmentVariable("FISH_SDK_NICKNAME", "小鱼" + button.Length);
+            try
+            {
+                LaunchToLogin();
+                Game.Tap(button);
+                AssertMainScreen();
+                Assert.Equal("小鱼" + button.Length, UserInfoModel.Instance.UserNick);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("FISH_SDK_NICKNAME", null);
+            }
+        }
+
+        // Job 8
+        [Fact]
+        public void AgreementAndPrivacyButtonsShowTheirPage()
+        {
+            LaunchToLogin();
+            Game.Tap("_btnContract");
+            Assert.NotNull(Game.Form<ContractUI>());
+            Assert.NotNull(Game.Find("_objPanelContract"));
+            Assert.Null(Game.Find("_objPanelPrivacy"));
+            Game.Tap("_btnPrivacy");
+            Assert.NotNull(Game.Find("_objPanelPrivacy"));
+            Assert.Null(Game.Find("_objPanelContract"));
+        }
+
+        // Job 9
+        [Fact]
+        public void AfterLoginUserInfoMainScreenDisciplesDataAndNoticeShow()
+        {
+            Game.SignInGuest();
+            var user = UserInfoModel.Instance;
+            Assert.Equal(user.CurDiamonds.ToString(), Text("_txtUserDiamond"));
+            Assert.True(Game.WaitUntil(() => Game.Form<AnnounceUI>() != null), "notice");
+            Assert.StartsWith("欢迎来到鱼塘", Text("_txtAnnounce"));
+            Assert.StartsWith("邀请好友", user.ContentApp1);
+            Assert.False(string.IsNullOrEmpty(user.YestdMaxUserName));
+            Assert.True(user.YestMaxCount >= user.YestReward);
+            Game.Tap("_imgCloseNormal");
+            Assert.Null(Game.Form<AnnounceUI>());
+        }
+
+        [Theory]
+        [InlineData("{\"code\":200,\"data\":{}}", true, null)]
+        [InlineData("{\"code\":\"200\"}", true, null)]
+        [InlineData("{\"code\":403,\"message\":\"验证码错误\"}", false, "验证码错误")]
+        [InlineData("{\"code\":500}", false, null)]
+        [InlineData("[200]", false, null)]
+        public void ValidateResponseAcceptsCode200AndTipsTheMessageOtherwise(string json, bool ok, string tip)
+        {
+            Game.Launch();
+            var data = JsonMapper.ToObject(json);
+            Assert.Equal(ok, NetworkUtils.ValidateResponse(ref data));
+            Assert.Equal(tip, Game.Tip());
+        }
+
+        [Theory]
+        [InlineData("TryGetInt", "{\"v\":5}", 5)]
+        [InlineData("TryGetInt", "{\"v\":\"7\"}", 7)]
+        [InlineData("TryGetInt", "{}", 3)]
+        [InlineData("TryGetIntInFalse", "{\"v\":\"false\"}", 0)]
+        [InlineData("TryGetIntInFalse", "{\"v\":12}", 12)]
+        [InlineData("TryGetDouble", "{\"v\":\"1.5E3\"}", 1500)]
+        [InlineData("TryGetDouble", "{\"v\":2.25}", 2.25)]
+        [InlineData("TryGetDoubleWithFalse", "{\"v\":\"false\"}", 0)]
+        [InlineData("TryGetBool", "{\"v\":1}", 1)]
+        [InlineData("TryGetBool", "{\"v\":\"1\"}", 1)]
+        [InlineData("TryGetBool", "{\"v\":true}", 0)]
+        [InlineData("TryGetBool", "{}", 0)]
+        public void JsonParsersReadNumbersStringsFalseAndDefaults(string parser, string json, double expected)
+        {
+            var d = JsonMapper.ToObject(json);
+            double got = parser switch
+            {
+                "TryGetInt" => d.TryGetInt("v", 3),
+                "TryGetIntInFalse" => d.TryGetIntInFalse("v"),
+                "TryGetDouble" => d.TryGetDouble("v"),
+                "TryGetDoubleWithFalse" => d.TryGetDoubleWithFalse("v"),
+                _ => d.TryGetBool("v") ? 1 : 0
+            };
+            Assert.Equal(expected, got);
         }
     }
 }

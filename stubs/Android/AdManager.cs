@@ -12,7 +12,7 @@ namespace com.jujing.chuanshuo
         // Codes of ADManager.ReceiveVideoMsg / ReceiveSplashMsg.
         private const string VideoLoadError = "1", VideoLoaded = "2", VideoLoadBegin = "3";
         private const string VideoClosed = "4", VideoWatched = "5";
-        private const string SplashLoaded = "1", SplashClosed = "2";
+        private const string SplashLoadError = "0", SplashLoaded = "1", SplashClosed = "2";
 
         private static AdManager _instance;
 
@@ -93,10 +93,15 @@ namespace com.jujing.chuanshuo
             SdkStandIn.Log(Source, "CloseExpAD");
         }
 
-        /// <summary>The splash loads ("1") and is closed ("2").</summary>
+        /// <summary>The splash loads ("1") and is closed ("2"); with FISH_SDK_SPLASH=fail the load errors ("0").</summary>
         public void loadSplashAd(string slotId, int width, int height)
         {
             SdkStandIn.Log(Source, "loadSplashAd slot=" + slotId + " size=" + width + "x" + height);
+            if (string.Equals(SdkStandIn.Setting("FISH_SDK_SPLASH"), "fail", StringComparison.OrdinalIgnoreCase))
+            {
+                SdkStandIn.Send(Source, _objectName, "ReceiveSplashMsg", SplashLoadError);
+                return;
+            }
             SdkStandIn.Send(Source, _objectName, "ReceiveSplashMsg", SplashLoaded);
             SdkStandIn.Send(Source, _objectName, "ReceiveSplashMsg", SplashClosed);
         }

@@ -140,7 +140,8 @@ public sealed class Server : IDisposable
         catch (Exception)
         {
         }
-        Log?.WriteLine(ctx.Request.HttpMethod + " " + path + " -> " + status);
+        // The SMS code goes to the log, standing in for the text message the player would read.
+        Log?.WriteLine(ctx.Request.HttpMethod + " " + path + " -> " + status + (path == "/api/sms/index" ? " " + Encoding.UTF8.GetString(body) : ""));
     }
 
     /// <summary>Query string plus the x-www-form-urlencoded body (as WWWForm sends it).</summary>

@@ -73,7 +73,11 @@ namespace Player
                 Thread.Sleep(2);
             }
             Engine.Step(FrameTime);
+            Framed?.Invoke();
         }
+
+        /// <summary>Raised after each frame (the player prints new tips from it).</summary>
+        public static event Action Framed;
 
         public static void Wait(float seconds)
         {
@@ -105,6 +109,17 @@ namespace Player
         /// </summary>
         public static GameObject Find(string name)
         {
+            // "name#n": the n-th active match (from 1) in the order `show` prints them, for list items.
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth))
+            {
+                var all = new List<Transform>();
+                foreach (var root in Engine.RootObjects)
+                {
+                    FindAll(root.transform, name.Substring(0, hash), all);
+                }
+                return nth >= 1 && nth <= all.Count ? all[nth - 1].gameObject : null;
+            }
             var roots = new List<GameObject>(Engine.RootObjects);
             for (int i = roots.Count - 1; i >= 0; i--)
             {
@@ -119,7 +134,7 @@ namespace Player
 
         static Transform Find(Transform tra, string name)
         {
-            if (!tra.gameObject.activeInHierarchy)
+            if (!Visible(tra))
             {
                 return null;
             }
@@ -132,6 +147,31 @@ namespace Player
                 }
             }
             return tra.name == name || PathOf(tra).EndsWith("/" + name) ? tra : null;
+        }
+
+        static void FindAll(Transform tra, string name, List<Transform> found)
+        {
+            if (!Visible(tra))
+            {
+                return;
+            }
+            if (tra.name == name || PathOf(tra).EndsWith("/" + name))
+            {
+                found.Add(tra);
+            }
+            for (int i = 0; i < tra.childCount; i++)
+            {
+                FindAll(tra.GetChild(i), name, found);
+            }
+        }
+
+        /// <summary>
+        /// Active and not scaled to nothing (a panel shrunk to scale 0 is hidden and takes no taps).
+        /// </summary>
+        public static bool Visible(Transform tra)
+        {
+            var scale = tra.localScale;
+            return tra.gameObject.activeInHierarchy && scale.x != 0 && scale.y != 0;
         }
 
         public static string PathOf(Transform tra)

@@ -101,7 +101,9 @@ namespace UnityEngine
         /// <summary>Decodes PNG or JPG bytes into this texture, resizing it; false when they are not an image.</summary>
         public bool LoadImage(byte[] data, bool markNonReadable = false)
         {
-            using (var decoded = data == null || data.Length == 0 ? null : SKBitmap.Decode(data))
+            // SKBitmap.Decode throws on bytes no codec knows; Unity's LoadImage returns false.
+            using (var codec = data == null || data.Length == 0 ? null : SKCodec.Create(SKData.CreateCopy(data)))
+            using (var decoded = codec == null ? null : SKBitmap.Decode(codec))
             using (var bitmap = decoded?.Copy(SKColorType.Rgba8888))
             {
                 if (bitmap == null)
