@@ -60,6 +60,7 @@ namespace Tests
             Assert.Null(Game.Find("_objLogin"));
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
+            Assert.Null(Game.Find("loading(Clone)"));
         }
 
         // Job 2 and the version answers: update 2 opens the prompt; "later" goes on, forced quits.
