@@ -62,6 +62,8 @@ namespace Tests
 
         public static GameObject Find(string name) => Player.Scene.Find(name);
 
+        public static string Text(string name) => Find(name).GetComponent<Text>().text;
+
         public static T Form<T>() where T : BaseUIForm
         {
             var form = UIManager.Instance.GetExistsUiForm<T>();

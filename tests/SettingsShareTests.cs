@@ -16,7 +16,6 @@ namespace Tests
     /// </summary>
     public class SettingsShareTests
     {
-        static string Text(string name) => Game.Find(name).GetComponent<Text>().text;
 
         static bool Shown(string name) => Game.Find(name) != null;
 
@@ -27,19 +26,19 @@ namespace Tests
         {
             Game.SignInGuest();
             Game.Tap("_setupBtn");
-            Assert.Equal("v1.0.2", Text("_txtVersion"));
+            Assert.Equal("v1.0.2", Game.Text("_txtVersion"));
             Game.Tap("_rdMusic");
             Game.Tap("_rdMusic");
             Game.Tap("_rdSound");
             Game.Tap("_rdShock");
-            Assert.Equal(new[] { "开", "关", "开" }, new[] { Text("_txtMusic"), Text("_txtSound"), Text("_txtShock") });
+            Assert.Equal(new[] { "开", "关", "开" }, new[] { Game.Text("_txtMusic"), Game.Text("_txtSound"), Game.Text("_txtShock") });
             Assert.Equal(1, PlayerPrefs.GetInt("AudioMusicOn", -1));
             Assert.Equal(0, PlayerPrefs.GetInt("AudioSoundOn", -1));
 
             Game.Launch(keepData: true);
             Assert.True(Game.WaitUntil(() => Game.Form<MainUI>() != null && !Shown("StartUI(Clone)")), "silent login");
             Game.Tap("_setupBtn");
-            Assert.Equal(new[] { "开", "关" }, new[] { Text("_txtMusic"), Text("_txtSound") });
+            Assert.Equal(new[] { "开", "关" }, new[] { Game.Text("_txtMusic"), Game.Text("_txtSound") });
             Assert.True(AudioManager.Instance.IsMusicOn);
             Assert.False(AudioManager.Instance.IsSoundOn);
         }
@@ -123,7 +122,7 @@ namespace Tests
                     Assert.False(Shown(panel), panel);
                 }
             }
-            Assert.Equal("800812345", Text("_panelAbout/_txtQQ"));
+            Assert.Equal("800812345", Game.Text("_panelAbout/_txtQQ"));
             Game.Tap("_btnPrivacy");
             Assert.True(Shown("_objPanelPrivacy") && !Shown("_objPanelContract"));
             Game.Tap("_btnTk");
@@ -147,8 +146,8 @@ namespace Tests
             Assert.True(Game.WaitUntil(() => Game.Form<MainUI>() != null && !Shown("StartUI(Clone)")), "main screen");
             Assert.NotEqual(oldUid, UserInfoModel.Instance.UserId);
             Assert.Equal(1, Fish());
-            Assert.Equal("1K", Text("_txtUserCoins"));
-            Assert.Equal("10000", Text("_txtUserDiamond"));
+            Assert.Equal("1K", Game.Text("_txtUserCoins"));
+            Assert.Equal("10000", Game.Text("_txtUserDiamond"));
         }
 
         static int Fish() => Game.Find("_itemPanel").GetComponentsInChildren<FishItem>().Count(f => f.gameObject.name != "tmp" && f.Level > 0);
@@ -163,7 +162,7 @@ namespace Tests
             Game.Tap("_inviteBtn");
             // Opening asks for pages 1 and 2 (Init and Open): all twelve disciples.
             Assert.True(Game.WaitUntil(() => Amounts().Length == 12), "today list");
-            Assert.Equal("我的徒弟：12人", Text("_txtAppCount"));
+            Assert.Equal("我的徒弟：12人", Game.Text("_txtAppCount"));
             var today = Amounts().Take(10).ToArray();
             Assert.Equal(today.OrderByDescending(a => a), today);
 
@@ -174,7 +173,7 @@ namespace Tests
             Assert.Equal(total.OrderByDescending(a => a), total);
             PointerInput.DragTo(Game.Find("_pageRect"), new Vector2(540, 1700));
             Assert.True(Game.WaitUntil(() => Amounts().Length == 12), "total page 2");
-            Assert.Equal(Text("_txtTotal"), "累计分红：" + Amounts().Sum());
+            Assert.Equal(Game.Text("_txtTotal"), "累计分红：" + Amounts().Sum());
 
             Game.Tap("_btnGLue");
             Assert.True(Shown("_uiFeet"));
@@ -274,8 +273,8 @@ namespace Tests
             Assert.True(Game.WaitUntil(() => Game.Find("RewardGetUI/_btnClose") != null, 6), "reward close");
             Game.Tap("RewardGetUI/_btnClose");
             Assert.NotNull(Game.Form<CertUI>());
-            Assert.EndsWith("晋升小池塘", Text("_txtCertDesc"));
-            Assert.Equal(new[] { "79.4K", "200", "Lv.2  小池塘" }, new[] { Text("_txtCoins"), Text("_txtDiamonds"), Text("_txtLevel") });
+            Assert.EndsWith("晋升小池塘", Game.Text("_txtCertDesc"));
+            Assert.Equal(new[] { "79.4K", "200", "Lv.2  小池塘" }, new[] { Game.Text("_txtCoins"), Game.Text("_txtDiamonds"), Game.Text("_txtLevel") });
             Assert.Equal(UserInfoModel.Instance.InviteUrl, ReadQr(Game.Find("_imgQrCode").GetComponent<Image>()));
 
             bool returned = false;

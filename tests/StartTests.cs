@@ -25,7 +25,6 @@ namespace Tests
 
         static void Type(string name, string text) => Game.Find(name).GetComponent<InputField>().text = text;
 
-        static string Text(string name) => Game.Find(name).GetComponent<Text>().text;
 
         static void AssertMainScreen()
         {
@@ -72,8 +71,8 @@ namespace Tests
             using var server = GameServer.Server.Start(0, 1, 2, force);
             Game.Launch(server: server);
             Assert.True(Game.WaitUntil(() => Game.Form<UpdateUI>() != null), "update prompt");
-            Assert.Equal(force ? "退出" : "下次更新", Text("_txtBtnCancel"));
-            Assert.Contains("1.0.3", Text("_txtNotice"));
+            Assert.Equal(force ? "退出" : "下次更新", Game.Text("_txtBtnCancel"));
+            Assert.Contains("1.0.3", Game.Text("_txtNotice"));
             Game.Tap("_btnCancel");
             Assert.Equal(force, Application.QuitRequested);
             Assert.Equal(force, Game.Form<UpdateUI>() != null);
@@ -157,20 +156,20 @@ namespace Tests
                 LaunchToLogin();
                 Game.Tap("_btnLoginPhone");
                 Assert.NotNull(Game.Form<BindPhoneUI>());
-                Assert.Equal("登 录", Text("_txtBtn"));
+                Assert.Equal("登 录", Game.Text("_txtBtn"));
                 Type("_ifPhone", "1380013800");
                 Game.Tap("_btnCode");
                 Assert.Equal("请输入合法的手机号", Game.Tip());
 
                 Type("_ifPhone", "13800138000");
                 Game.Tap("_btnCode");
-                Assert.Equal("120s", Text("_txtCounter"));
+                Assert.Equal("120s", Game.Text("_txtCounter"));
                 Game.Wait(1.1f);
-                Assert.Equal("119s", Text("_txtCounter"));
+                Assert.Equal("119s", Game.Text("_txtCounter"));
                 Game.Tap("_btnCode");
                 // Each one-second step ends on a frame, so the count runs a little over 120 s.
                 Game.Wait(125);
-                Assert.Equal("获取验证码", Text("_txtCounter"));
+                Assert.Equal("获取验证码", Game.Text("_txtCounter"));
                 Assert.Single(Log().Split('\n'), l => l.Contains("/api/sms/index"));
 
                 Type("_ifCode", "000000");
@@ -228,9 +227,9 @@ namespace Tests
         {
             Game.SignInGuest();
             var user = UserInfoModel.Instance;
-            Assert.Equal(user.CurDiamonds.ToString(), Text("_txtUserDiamond"));
+            Assert.Equal(user.CurDiamonds.ToString(), Game.Text("_txtUserDiamond"));
             Assert.True(Game.WaitUntil(() => Game.Form<AnnounceUI>() != null), "notice");
-            Assert.StartsWith("欢迎来到鱼塘", Text("_txtAnnounce"));
+            Assert.StartsWith("欢迎来到鱼塘", Game.Text("_txtAnnounce"));
             Assert.StartsWith("邀请好友", user.ContentApp1);
             Assert.False(string.IsNullOrEmpty(user.YestdMaxUserName));
             Assert.True(user.YestMaxCount >= user.YestReward);
