@@ -1,14 +1,18 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using LitJson;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Managers
 {
     /// <summary>
     /// 资源管理：启动时分四帧加载四组资源（界面图集、配置表、通用资源、音频），
     /// 每组加载完回调一次 ResourcesInitCompleted；之后从缓存取用，没预加载的用到时再加载。
+    /// 服务器下载的配置表保存在 persistentDataPath/Config，读表时先读它，再读包里的。
     /// </summary>
     public class AssetManager : MonoBehaviour
     {
@@ -37,9 +41,8 @@ namespace Managers
 
         //配置表，可被下载的新表替换
         private readonly Dictionary<string, JsonData> _dictConfigs = new Dictionary<string, JsonData>();
-        private readonly Dictionary<string, Sprite> _dictFishSprites = new Dictionary<string, Sprite>();
-        private readonly Dictionary<string, AudioClip> _dictAudios = new Dictionary<string, AudioClip>();
-        private Sprite _shareThumb;
+        //图片、音频，按 Resources 路径缓存
+        private readonly Dictionary<string, Object> _dictAssets = new Dictionary<string, Object>();
 
         private static readonly string[] ResourceGroups =
         {
@@ -125,13 +128,14 @@ namespace Managers
         }
 
         /// <summary>
-        /// 用服务器下载的表替换本地表
+        /// 用服务器下载的表替换本地表，并保存下来供下次启动读取
         /// </summary>
         public void UpdateConfig(string name, string content)
         {
             try
             {
                 _dictConfigs[name] = JsonMapper.ToObject(content);
+                MiscUtils.CreateBytesFile(GetKeptConfigPath(name), Encoding.UTF8.GetBytes(content));
             }
             catch (Exception e)
             {
@@ -144,15 +148,31 @@ namespace Managers
             JsonData jd;
             if (!_dictConfigs.TryGetValue(name, out jd))
             {
-                TextAsset asset = Resources.Load<TextAsset>(ConstantUtils.ConfigJsonName + "/" + name);
-                if (asset == null)
+                string keptPath = GetKeptConfigPath(name);
+                if (File.Exists(keptPath))
                 {
-                    return null;
+                    jd = JsonMapper.ToObject(File.ReadAllText(keptPath));
                 }
-                jd = JsonMapper.ToObject(asset.text);
+                else
+                {
+                    TextAsset asset = Resources.Load<TextAsset>(ConstantUtils.ConfigJsonName + "/" + name);
+                    if (asset == null)
+                    {
+                        return null;
+                    }
+                    jd = JsonMapper.ToObject(asset.text);
+                }
                 _dictConfigs[name] = jd;
             }
             return jd;
+        }
+
+        /// <summary>
+        /// 下载的表保存在 persistentDataPath/Config/{name}.json
+        /// </summary>
+        private static string GetKeptConfigPath(string name)
+        {
+            return Path.Combine(Application.persistentDataPath, ConstantUtils.ConfigJsonName, name + ".json");
         }
         #endregion
 
@@ -162,13 +182,7 @@ namespace Managers
         /// </summary>
         public Sprite GetFishByName(string name)
         {
-            Sprite sprite;
-            if (!_dictFishSprites.TryGetValue(name, out sprite))
-            {
-                sprite = Resources.Load<Sprite>(ConstantUtils.FishAtlasName + "/" + name);
-                _dictFishSprites[name] = sprite;
-            }
-            return sprite;
+            return LoadAsset<Sprite>(ConstantUtils.FishAtlasName + "/" + name);
         }
 
         /// <summary>
@@ -176,13 +190,7 @@ namespace Managers
         /// </summary>
         public AudioClip GetAudioByPath(string name)
         {
-            AudioClip clip;
-            if (!_dictAudios.TryGetValue(name, out clip))
-            {
-                clip = Resources.Load<AudioClip>(ConstantUtils.AudioJsonName + "/" + name);
-                _dictAudios[name] = clip;
-            }
-            return clip;
+            return LoadAsset<AudioClip>(ConstantUtils.AudioJsonName + "/" + name);
         }
 
         /// <summary>
@@ -190,11 +198,21 @@ namespace Managers
         /// </summary>
         public Sprite GetShareThumb()
         {
-            if (_shareThumb == null)
+            return LoadAsset<Sprite>(ConstantUtils.CommonJsonName + "/" + ShareThumbName);
+        }
+
+        /// <summary>
+        /// 先从缓存取，没有再从 Resources 加载
+        /// </summary>
+        private T LoadAsset<T>(string path) where T : Object
+        {
+            Object asset;
+            if (!_dictAssets.TryGetValue(path, out asset))
             {
-                _shareThumb = Resources.Load<Sprite>(ConstantUtils.CommonJsonName + "/" + ShareThumbName);
+                asset = Resources.Load<T>(path);
+                _dictAssets[path] = asset;
             }
-            return _shareThumb;
+            return (T)asset;
         }
         #endregion
     }

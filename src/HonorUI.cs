@@ -41,7 +41,7 @@ public class HonorUI : BaseUIForm {
 
     /// <summary>
     /// Serves both OnShouldClose and the close message; returning true lets the view close. After
-    /// this _webMain is null, so a later Open would fail on it.
+    /// this the form is destroyed too, so the next Open makes it anew.
     /// </summary>
     private bool Release(UniWebView web) {
         _webMain.RemoveUrlScheme(CloseSchema);
@@ -52,6 +52,7 @@ public class HonorUI : BaseUIForm {
         GameObject.Destroy(_webMain);
         _webMain = null;
         Close();
+        GameObject.Destroy(gameObject);
         return true;
     }
 

@@ -65,7 +65,7 @@ public class MainUIEventItem : MonoBehaviour
     {
         UserInfoModel userInfoModel = UserInfoModel.Instance;
         
-        if (userInfoModel.GetRestChestCount()>0)
+        if (userInfoModel.GetRestEventCount()>0)
         {
             ui._eventTimeRuning = true;
         }

@@ -110,6 +110,13 @@ namespace Tests
             web.Navigate(HonorUI.CloseSchema + "://close");
             Game.Wait(0.2f);
             Assert.Null(Game.Form<HonorUI>());
+
+            // The page opens and closes again in the same session.
+            Game.Tap("_honorBtn");
+            Assert.True(Game.WaitUntil(() => Game.Form<HonorUI>() != null), "honour page again");
+            Game.Form<HonorUI>().transform.Find("_webMain").GetComponent<UniWebView>().Navigate(HonorUI.CloseSchema + "://close");
+            Game.Wait(0.2f);
+            Assert.Null(Game.Form<HonorUI>());
         }
 
         [Fact]
@@ -191,10 +198,11 @@ namespace Tests
 
         /// <summary>
         /// The speed button's event and the chest's reward are each the first row whose running
-        /// weight sum reaches a roll in 0..9999.
+        /// weight sum reaches a roll in 0..9999. Once the day's six chests are opened, a taken event
+        /// still brings the next.
         /// </summary>
         [Fact]
-        public void WeightedPicksFollowTheTableWeights()
+        public void WeightedPicksFollowTheTableWeightsAndEventsOutlastTheChests()
         {
             Game.SignInGuest();
             int[] weights = Column("Event", "Weight");
@@ -226,6 +234,14 @@ namespace Tests
                 expected += boxDiamonds[Pick(boxWeights, rolls.Next(0, 10000))];
             }
             Assert.True(Game.WaitUntil(() => UserInfoModel.Instance.CurDiamonds == expected, 5), "six chests paid");
+
+            Assert.Equal(0, UserInfoModel.Instance.GetRestChestCount());
+            Assert.True(Game.WaitUntil(() => Events() == 2, 65), "two events");
+            // The next tick finds two events and stops the timer; taking one must start it again.
+            Game.Wait(31);
+            Game.Tap("_prefItem(Clone)");
+            Assert.Equal(1, Events());
+            Assert.True(Game.WaitUntil(() => Events() == 2, 35), "next event");
         }
 
         /// <summary>
@@ -256,7 +272,7 @@ namespace Tests
         public void SpeedUpCountdown()
         {
             Game.SignInGuest();
-            Assert.Null(Game.Find("_speedBtnDo"));
+            Assert.Null(Game.Find("_speedBtnDo") ?? Game.Find("_txtTime"));
             TakeFirstEvent();
             Assert.InRange(Seconds(), 119, 120);
             Game.Wait(60);
@@ -282,9 +298,14 @@ namespace Tests
 
         static int Seconds() => int.Parse(Game.Find("_txtTime").GetComponent<Text>().text.TrimEnd('s'));
 
-        static int Chests()
+        static int Chests() => Active("_chestPanel");
+
+        static int Events() => Active("_traEventPanl");
+
+        /// <summary>Active children of a panel.</summary>
+        static int Active(string name)
         {
-            var panel = Game.Find("_chestPanel").transform;
+            var panel = Game.Find(name).transform;
             return Enumerable.Range(0, panel.childCount).Count(i => panel.GetChild(i) != null && panel.GetChild(i).gameObject.activeSelf);
         }
 

@@ -169,8 +169,7 @@ namespace Tests
             AssertDiamondsShown(diamonds + 200);
 
             Tap(Child(task, "_tabArchieve"));
-            Assert.True(Child(task, "_objArchiPanel").activeSelf);
-            Assert.False(Child(task, "_objTaskPanel").activeSelf);
+            Assert.True(Game.Find("_traAchievePnl") != null && Game.Find("_traTaskPnl") == null);
             Assert.Equal("0/1", Label(Items<TaskItem>(task).First(t => t._id == 9), "_txtTaskProgress"));
         }
 
@@ -306,6 +305,29 @@ namespace Tests
         }
         #endregion
 
+        // The close buttons that the editor wired to each form's Close.
+        [Fact]
+        public void FormsCloseByTheirEditorWiredButton()
+        {
+            Game.SignInGuest();
+            Game.Tap("_headBtn");
+            if (Game.Find("RewardGetUI/_btnClose") != null)
+            {
+                Game.Tap("RewardGetUI/_btnClose");
+            }
+            foreach (var (button, form) in new[] { ("_headBtn", "PersonalCenterUI"), ("_inviteBtn", "ApprenticeUI"), ("_lottoryBtn", "LotteryUI"), ("_setupBtn", "SetupUI") })
+            {
+                Game.Tap(button);
+                Game.Tap(form + "/BtnClose");
+                Assert.Null(Game.Find(form));
+            }
+            Game.Tap("_setupBtn");
+            Game.Tap("_btnAbout");
+            Game.Tap("_btnPrivacy");
+            Game.Tap("ContractUI/BtnClose");
+            Assert.Null(Game.Form<ContractUI>());
+        }
+
         #region Profile (29)
         [Fact]
         public void ProfileShowsDetailsSavesSignatureAndOpensOtherScreens()
@@ -358,7 +380,7 @@ namespace Tests
             Tap(Child(bind, "_btnCode"));
             Game.Wait(1);
             Type(bind, "_ifCode", (string)typeof(BindPhoneUI).GetField("_code", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bind));
-            Tap(bind.GetComponentsInChildren<Transform>(true).First(t => t.name == "_btnBind" && t.parent == bind.transform).gameObject);
+            Tap(bind.GetComponentsInChildren<Transform>(true).First(t => t.name == "_btnBind" && t.parent.name == "_traPanel").gameObject);
             Assert.True(Game.WaitUntil(() => UserInfoModel.Instance.Phone == phone, 5), "phone bound");
 
             int diamonds = UserInfoModel.Instance.CurDiamonds;

@@ -64,14 +64,14 @@ namespace Tests
                 // A wrong SMS code sends nothing; the right one binds the phone.
                 Game.Tap("_btnPhone");
                 Type("_ifPhone", "13912345678");
-                Game.Tap("BindPhoneUI/_btnCode");
+                Game.Tap("BindPhoneUI/_traPanel/_btnCode");
                 Type("_ifCode", "wrong");
-                Game.Tap("BindPhoneUI/_btnBind");
+                Game.Tap("BindPhoneUI/_traPanel/_btnBind");
                 Game.Wait(1);
                 Assert.Equal("", UserInfoModel.Instance.Phone);
                 string code = log.ToString().Split("\"salt\":\"").Last().Substring(0, 6);
                 Type("_ifCode", code);
-                Game.Tap("BindPhoneUI/_btnBind");
+                Game.Tap("BindPhoneUI/_traPanel/_btnBind");
                 Assert.True(Game.WaitUntil(() => Shown("_txtPhone")), "phone bound");
                 Assert.Equal("13912345678", UserInfoModel.Instance.Phone);
                 Assert.False(Shown("_panelBind/_btnPhone"));
@@ -171,6 +171,7 @@ namespace Tests
             Assert.True(Shown("_objTsselect") && !Shown("_objDaysselect"));
             var total = Amounts();
             Assert.Equal(total.OrderByDescending(a => a), total);
+            Assert.NotNull(Game.Find("_pageRect/_content/_traContent"));
             PointerInput.DragTo(Game.Find("_pageRect"), new Vector2(540, 1700));
             Assert.True(Game.WaitUntil(() => Amounts().Length == 12), "total page 2");
             Assert.Equal(Game.Text("_txtTotal"), "累计分红：" + Amounts().Sum());
@@ -251,6 +252,7 @@ namespace Tests
             bool returned = false;
             ShareManager.Instance.SetShareWechatCallBack(code => returned = code == 0);
             ShareManager.Instance.SetShareQQCallBack(code => returned = code == QQErrorCode.Success);
+            Assert.Null(Game.Find(button));
             Game.Tap("ShareUI/_btnShare");
             Game.Tap(button);
             Assert.True(Game.WaitUntil(() => returned, 3), "share callback");
@@ -280,12 +282,14 @@ namespace Tests
             bool returned = false;
             ShareManager.Instance.SetShareWechatCallBack(code => returned = true);
             Game.Tap("CertUI/_btnShare");
-            Game.Tap("CertUI/_btnPYQ");
+            Game.Tap("CertUI/_objShareScene/_btnPYQ");
             Assert.True(Game.WaitUntil(() => returned, 3), "share callback");
             var texture = new Texture2D(2, 2);
             Assert.True(texture.LoadImage(File.ReadAllBytes(Directory.GetFiles(Path.Combine(Game.DataPath, "shared"), "wx-moments-*.jpg").Single())));
             Assert.Equal((1080, 1920), (texture.width, texture.height));
             Assert.True(Shown("CertUI/_btnShare") && Shown("CertUI/_objTop"));
+            Game.Tap("CertUI/BtnClose");
+            Assert.Null(Game.Form<CertUI>());
         }
 
         [Fact]
@@ -296,12 +300,13 @@ namespace Tests
             Game.Tap("_btnBind");
             Game.Tap("_btnPhone");
             Type("_ifPhone", "23456");
-            Game.Tap("BindPhoneUI/_btnCode");
+            Game.Tap("BindPhoneUI/_traPanel/_btnCode");
             Assert.Equal("请输入合法的手机号", Game.Tip());
             var tips = UnityEngine.Object.FindObjectOfType<Tips>();
+            Assert.Equal(tips.transform.parent.childCount - 1, tips.transform.GetSiblingIndex());
             Game.Wait(2.5f);
             Assert.Null(Game.Tip());
-            Game.Tap("BindPhoneUI/_btnCode");
+            Game.Tap("BindPhoneUI/_traPanel/_btnCode");
             Assert.Equal("请输入合法的手机号", Game.Tip());
             Assert.Same(tips, UnityEngine.Object.FindObjectOfType<Tips>());
         }

@@ -56,7 +56,7 @@ namespace Tests
             Assert.True(Game.WaitUntil(() => Game.Find("loading(Clone)") != null), "loader");
             Assert.Equal("应用需要联网，请检查您的网络环境", Game.Tip());
             Game.Wait(5);
-            Assert.Null(Game.Find("_objLogin"));
+            Assert.Null(Game.Find("_objLogin") ?? Game.Find("_btnLoginGuest"));
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
             Assert.Null(Game.Find("loading(Clone)"));
@@ -71,6 +71,7 @@ namespace Tests
             using var server = GameServer.Server.Start(0, 1, 2, force);
             Game.Launch(server: server);
             Assert.True(Game.WaitUntil(() => Game.Form<UpdateUI>() != null), "update prompt");
+            Assert.Null(Game.Find("_btnLoginGuest"));
             Assert.Equal(force ? "退出" : "下次更新", Game.Text("_txtBtnCancel"));
             Assert.Contains("1.0.3", Game.Text("_txtNotice"));
             Game.Tap("_btnCancel");
@@ -92,6 +93,11 @@ namespace Tests
             LaunchToLogin(server);
             Assert.Equal(0, StartUI.ConfigCount);
             Assert.Equal("远程虾米", AssetManager.Instance.GetCommonJsonByPath("fish")[0].TryGetString("Name"));
+
+            // The downloaded table is kept, so the next launch builds its fish from it.
+            Game.Launch(keepData: true, server: server);
+            Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
+            Assert.Equal("远程虾米", GameManager.Instance.GetFishModelById(1).name);
         }
 
         // The config count: a download that failed or came back empty is not counted as arrived.
@@ -173,11 +179,11 @@ namespace Tests
                 Assert.Single(Log().Split('\n'), l => l.Contains("/api/sms/index"));
 
                 Type("_ifCode", "000000");
-                Game.Tap("BindPhoneUI/_btnBind");
+                Game.Tap("BindPhoneUI/_traPanel/_btnBind");
                 Game.Wait(1);
                 Assert.Null(Game.Form<MainUI>());
                 Type("_ifCode", Log().Split("\"salt\":\"").Last().Substring(0, 6));
-                Game.Tap("BindPhoneUI/_btnBind");
+                Game.Tap("BindPhoneUI/_traPanel/_btnBind");
                 AssertMainScreen();
                 Assert.Equal("13800138000", UserInfoModel.Instance.Phone);
             }

@@ -16,7 +16,7 @@ namespace Player
     {
         const string Help = "commands: tap <object> | drag <object> <x> <y> | type <object> <text> | wait <seconds> | "
             + "send <object> <method> [arg] | focus | offline on|off | show [all|<object>] | quit\n"
-            + "(<object>: a name, a path end such as BindPhoneUI/_btnBind, or name#n for the n-th match)";
+            + "(<object>: a name, a path end such as BindPhoneUI/_traPanel/_btnBind, or name#n for the n-th match)";
 
         public static int Main(string[] args)
         {

@@ -1,8 +1,11 @@
 // Stand-in for Unity's prefab assets (UnityEngine); written for this project, not Unity's code.
 // Builds a template GameObject (outside the scene) from a layout file Assets/Resources/<path>.json:
-//   { "type": "MainUI", "name": "x", "pos": [x, y], "size": [w, h], "active": false,
-//     "fields": { "<field>": {object} | [{object}, ...] | <count of blanks> | "<Resources path>" | <value> },
+//   { "type": "MainUI", "name": "x", "pos": [x, y], "size": [w, h], "active": false, "in": "<name>", "click": "<method>",
+//     "fields": { "<field>": {object} | [{object}, ...] | <count of blanks> | "<Resources path>" | "self" | <value> },
 //     "children": [ {object}, ... ] }
+// "in" places the object inside the object of that name in the same file (its "pos" is then local to that one);
+// "click" gives the object a Button that calls that method of the nearest form or component above that has it,
+// as the editor's On Click list does; a Transform or GameObject field set to "self" is the object that holds it.
 // Every serialized field of a UnityEngine.Object type on the game's own components that the file
 // does not set gets a blank: a child named after the field carrying the field's type, filled the
 // same way (a field whose type is that of an ancestor being built refers to the ancestor); a sprite,
@@ -20,12 +23,47 @@ namespace UnityEngine
     {
         const int MaxDepth = 10;
         static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
+        [ThreadStatic] static List<(GameObject, string)> _moves;
 
         internal static GameObject Build(string name, JsonElement spec, Type rootType)
         {
             var go = new GameObject(name, false);
+            _moves = new List<(GameObject, string)>();
             Fill(go, spec, rootType, new List<Component>());
+            foreach (var (moved, into) in _moves)
+            {
+                var target = Named(go.transform, into, moved.transform);
+                if (target == null)
+                {
+                    Debug.LogError("Prefab layout " + name + ": no object " + into + " for " + moved.name);
+                }
+                else
+                {
+                    moved.transform.Attach(target);
+                }
+            }
             return go;
+        }
+
+        /// <summary>The first object of that name under tra (depth first), not inside skip.</summary>
+        static Transform Named(Transform tra, string name, Transform skip)
+        {
+            if (tra == skip)
+            {
+                return null;
+            }
+            if (tra.name == name)
+            {
+                return tra;
+            }
+            for (int i = 0; i < tra.childCount; i++)
+            {
+                if (Named(tra.GetChild(i), name, skip) is Transform found)
+                {
+                    return found;
+                }
+            }
+            return null;
         }
 
         /// <summary>A component type by full or short name from the loaded assemblies (game scripts first).</summary>
@@ -84,8 +122,18 @@ namespace UnityEngine
             {
                 go._activeSelf = v.GetBoolean();
             }
+            if (Has(spec, "in", out v))
+            {
+                _moves.Add((go, v.GetString()));
+            }
             var main = type != null && typeof(Component).IsAssignableFrom(type) ? go.AddComponent(type) : null;
             var chain = new List<Component>(ancestors);
+            if (Has(spec, "click", out v))
+            {
+                var button = go.AddComponent<UI.Button>();
+                button._method = v.GetString();
+                button._target = chain.Find(c => c.GetType().GetMethod(button._method, Type.EmptyTypes) != null);
+            }
             if (main != null && !(main is Transform) && chain.Count < MaxDepth)
             {
                 chain.Insert(0, main);
@@ -173,6 +221,8 @@ namespace UnityEngine
                 {
                     case JsonValueKind.Null:
                         return null;
+                    case JsonValueKind.String when value.GetString() == "self":
+                        return type == typeof(GameObject) ? owner : (object)owner.GetComponent(type);
                     case JsonValueKind.String:
                         return Resources.Load(value.GetString(), type);
                 }
