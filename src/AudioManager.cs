@@ -112,7 +112,7 @@ public class AudioManager : MonoBehaviour
 
     /// <summary>
     /// Plays the named sound once at the position, on its own SoundEffect object that is removed
-    /// when the clip is over. Ignored while sound is off.
+    /// when the clip is over. Ignored while sound is off. Every caller plays at pitch 1.
     /// </summary>
     public void PlayOneShot(string soundName, Vector2 position, float volume, float pitch = 1f)
     {
@@ -131,14 +131,12 @@ public class AudioManager : MonoBehaviour
         var source = go.AddComponent<AudioSource>();
         source.clip = clip;
         source.volume = volume;
-        source.pitch = pitch;
         source.loop = false;
 
         var effect = go.AddComponent<SoundEffect>();
         effect.Source = source;
         effect.OriginalVolume = volume;
-        // A higher pitch plays the clip faster.
-        effect.Duration = pitch > 0 ? clip.length / pitch : clip.length;
+        effect.Duration = clip.length;
         effect.Time = effect.Duration;
         _lstEffects.Add(effect);
         source.Play();

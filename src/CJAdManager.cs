@@ -48,24 +48,11 @@ public class CJAdManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the express ad of the scene's slot; ShowExpressFeedAd shows it.
+    /// Loads the express ad of the normal slot (the only scene callers pass); ShowExpressFeedAd shows it.
     /// </summary>
     public void LoadNativeExpress(ExpScene scene)
     {
-        string slotId;
-        switch (scene)
-        {
-            case ExpScene.Foreground:
-                slotId = "YOUR_FOREGROUND_EXPRESS_AD_SLOT_ID";
-                break;
-            case ExpScene.Reward:
-                slotId = "YOUR_REWARD_EXPRESS_AD_SLOT_ID";
-                break;
-            default:
-                slotId = "YOUR_EXPRESS_AD_SLOT_ID";
-                break;
-        }
-        AdObj?.Call(LoadNativeExpMN, slotId, ExpressWidth, 0);
+        AdObj?.Call(LoadNativeExpMN, "YOUR_EXPRESS_AD_SLOT_ID", ExpressWidth, 0);
     }
 
     public void ShowExpressFeedAd()

@@ -25,14 +25,10 @@ namespace Utils
         }
 
         /// <summary>
-        /// 读取本地图片，失败返回 null
+        /// 读取本地图片（调用方已确认文件存在），解码失败返回 null
         /// </summary>
         public static Texture2D ReadLocalImage(string path)
         {
-            if (!File.Exists(path))
-            {
-                return null;
-            }
             Texture2D texture = new Texture2D(2, 2);
             if (!texture.LoadImage(File.ReadAllBytes(path)))
             {

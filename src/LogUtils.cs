@@ -32,7 +32,7 @@ public static class LogUtils
         {
             Directory.CreateDirectory(ConstantUtils.LogErrorPath);
             string file = Path.Combine(ConstantUtils.LogErrorPath, DateTime.Now.ToString("yyyyMMdd") + ".log");
-            File.AppendAllText(file, string.Format("{0:HH:mm:ss} [{1}] {2}\n", DateTime.Now, level, msg));
+            File.AppendAllText(file, StringUtils.Format("{0:HH:mm:ss} [{1}] {2}\n", DateTime.Now, level, msg));
         }
         catch (Exception e)
         {

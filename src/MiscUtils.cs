@@ -10,12 +10,36 @@ using ZXing.QrCode;
 
 /// <summary>
 /// Small helpers shared by the screens: number units, logging of request parameters, textures,
-/// QR codes and files.
+/// QR codes, files and the object that runs the helpers' coroutines.
 /// </summary>
 public static class MiscUtils
 {
     // Unit names for each group of three digits after the first; later groups use aa, ab, ...
     private static readonly string[] _unitNames = { "", "K", "M", "B", "T" };
+
+    private static HelperRunner _runner;
+
+    private class HelperRunner : MonoBehaviour
+    {
+    }
+
+    /// <summary>
+    /// The hidden object that runs NetworkUtils' requests and UIUtils' screenshots; made again if
+    /// the scene was cleared.
+    /// </summary>
+    public static MonoBehaviour Runner
+    {
+        get
+        {
+            if (_runner == null)
+            {
+                var go = new GameObject(typeof(HelperRunner).Name);
+                UnityEngine.Object.DontDestroyOnLoad(go);
+                _runner = go.AddComponent<HelperRunner>();
+            }
+            return _runner;
+        }
+    }
 
     /// <summary>
     /// Formats a coin amount with a unit per thousand, cut (not rounded) to two decimals:
@@ -23,10 +47,6 @@ public static class MiscUtils
     /// </summary>
     public static string GetDataUnit(double value)
     {
-        if (double.IsNaN(value) || double.IsInfinity(value))
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
-        }
         double abs = Math.Abs(value);
         if (abs < 1000)
         {
@@ -60,11 +80,6 @@ public static class MiscUtils
     /// </summary>
     public static void LogDictionary(this Dictionary<string, string> dict)
     {
-        if (dict == null)
-        {
-            Debug.Log("null dictionary");
-            return;
-        }
         var sb = new StringBuilder();
         foreach (var pair in dict)
         {
@@ -74,7 +89,7 @@ public static class MiscUtils
             }
             sb.Append(pair.Key).Append('=').Append(pair.Value);
         }
-        Debug.Log(sb.ToString());
+        LogUtils.Log(sb.ToString());
     }
 
     /// <summary>
@@ -82,10 +97,6 @@ public static class MiscUtils
     /// </summary>
     public static Sprite TextureToSprite(Texture2D texture)
     {
-        if (texture == null)
-        {
-            return null;
-        }
         return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
     }
 
@@ -132,17 +143,9 @@ public static class MiscUtils
     /// </summary>
     public static bool CreateBytesFile(string path, byte[] bytes)
     {
-        if (string.IsNullOrEmpty(path) || bytes == null)
-        {
-            return false;
-        }
         try
         {
-            string folder = Path.GetDirectoryName(path);
-            if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
-            {
-                Directory.CreateDirectory(folder);
-            }
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, bytes);
             return true;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using LitJson;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -9,7 +8,7 @@ using UnityEngine.Networking;
 namespace Utils
 {
     /// <summary>
-    /// 网络请求：所有接口都是表单 POST，由常驻的隐藏物体以协程发送，回调在主线程执行。
+    /// 网络请求：所有接口都是表单 POST，由 MiscUtils.Runner 以协程发送，回调在主线程执行。
     /// 带额外参数的重载会把参数原样交回回调；网络出错时不调用成功回调，只调用失败回调。
     /// </summary>
     public static class NetworkUtils
@@ -25,35 +24,13 @@ namespace Utils
         private const int SuccessCode = 200;
         private const string NetErrorTip = "网络连接失败，请检查您的网络";
 
-        /// <summary>
-        /// 跑请求协程的常驻物体
-        /// </summary>
-        private class NetworkRunner : MonoBehaviour
-        {
-        }
-
-        private static NetworkRunner _runner;
-        private static NetworkRunner Runner
-        {
-            get
-            {
-                if (_runner == null)
-                {
-                    GameObject gameObject = new GameObject(typeof(NetworkRunner).Name);
-                    UnityEngine.Object.DontDestroyOnLoad(gameObject);
-                    _runner = gameObject.AddComponent<NetworkRunner>();
-                }
-                return _runner;
-            }
-        }
-
         #region 请求
         /// <summary>
         /// 发送 POST；isShowErrorTip 为 true 时网络出错会弹提示
         /// </summary>
         public static void SendHttpPostRequest(string url, WWWForm form, Action<UnityWebRequest> callback = null, bool isShowErrorTip = false)
         {
-            Runner.StartCoroutine(PostRequest(url, form, callback, null, isShowErrorTip));
+            MiscUtils.Runner.StartCoroutine(PostRequest(url, form, callback, null, isShowErrorTip));
         }
 
         /// <summary>
@@ -67,7 +44,7 @@ namespace Utils
             {
                 fail = uwr => failCallback(uwr, arg);
             }
-            Runner.StartCoroutine(PostRequest(url, form, uwr => callback(uwr, arg), fail, isShowErrorTip));
+            MiscUtils.Runner.StartCoroutine(PostRequest(url, form, uwr => callback(uwr, arg), fail, isShowErrorTip));
         }
 
         /// <summary>
@@ -81,7 +58,7 @@ namespace Utils
             {
                 fail = uwr => failCallback(uwr, arg1, arg2);
             }
-            Runner.StartCoroutine(PostRequest(url, form, uwr => callback(uwr, arg1, arg2), fail, isShowErrorTip));
+            MiscUtils.Runner.StartCoroutine(PostRequest(url, form, uwr => callback(uwr, arg1, arg2), fail, isShowErrorTip));
         }
 
         private static IEnumerator PostRequest(string url, WWWForm form, Action<UnityWebRequest> callback,
@@ -193,9 +170,7 @@ namespace Utils
                 }
                 if (!string.IsNullOrEmpty(cacheFileName))
                 {
-                    string path = ConstantUtils.TemproryCacheTexturePath + cacheFileName;
-                    Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    File.WriteAllBytes(path, bytes);
+                    MiscUtils.CreateBytesFile(ConstantUtils.TemproryCacheTexturePath + cacheFileName, bytes);
                 }
                 callback?.Invoke(MiscUtils.TextureToSprite(texture));
             }

@@ -26,30 +26,24 @@ public class Timer : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops and clears the countdown to 00:00:00; with invokeEnd the end action runs as if it
-    /// had run out.
+    /// Stops and clears the countdown to 00:00:00 without running the end action (the only
+    /// caller passes invokeEnd false).
     /// </summary>
     public void ResetTimer(bool invokeEnd)
     {
         _isRunning = false;
         _remainTime = 0;
         ShowTime();
-        if (invokeEnd)
-        {
-            endAction?.Invoke();
-        }
     }
 
     /// <summary>
-    /// Stops the countdown where it is; with clearEndAction the end action is dropped too.
+    /// Stops the countdown where it is and drops the end action (the only caller passes
+    /// clearEndAction true).
     /// </summary>
     public void CloseTimer(bool clearEndAction)
     {
         _isRunning = false;
-        if (clearEndAction)
-        {
-            endAction = null;
-        }
+        endAction = null;
     }
 
     private void Update()
@@ -74,6 +68,6 @@ public class Timer : MonoBehaviour
     {
         // Whole seconds rounded up, so the last second shows 00:00:01.
         int total = Mathf.CeilToInt(_remainTime);
-        _txtTime.text = string.Format("{0:D2}:{1:D2}:{2:D2}", total / 3600, total / 60 % 60, total % 60);
+        _txtTime.text = StringUtils.Format("{0:D2}:{1:D2}:{2:D2}", total / 3600, total / 60 % 60, total % 60);
     }
 }

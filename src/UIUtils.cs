@@ -7,9 +7,6 @@ using UnityEngine;
 /// </summary>
 public static class UIUtils
 {
-    // Runs the capture coroutines; rebuilt if the scene was cleared.
-    private static CaptureRunner _runner;
-
     /// <summary>
     /// Destroys every child of the parent (at the end of the frame, as Object.Destroy does).
     /// </summary>
@@ -23,35 +20,26 @@ public static class UIUtils
 
     /// <summary>
     /// At the end of this frame copies the screen area (whole screen when area has no size) into
-    /// a texture at destination, saves it as JPG to ConstantUtils.PrintScreenPath and hands it on.
+    /// a texture, saves it as JPG to ConstantUtils.PrintScreenPath and hands it on. The only
+    /// destination callers pass is zero.
     /// </summary>
     public static void PrintScreenNextFrame(Action<Texture2D> onCaptured, Rect area = default, Vector2 destination = default)
     {
-        if (_runner == null)
-        {
-            var go = new GameObject("UIUtils");
-            UnityEngine.Object.DontDestroyOnLoad(go);
-            _runner = go.AddComponent<CaptureRunner>();
-        }
         if (area.width <= 0 || area.height <= 0)
         {
             area = new Rect(0, 0, Screen.width, Screen.height);
         }
-        _runner.StartCoroutine(Capture(onCaptured, area, destination));
+        MiscUtils.Runner.StartCoroutine(Capture(onCaptured, area));
     }
 
-    private static IEnumerator Capture(Action<Texture2D> onCaptured, Rect area, Vector2 destination)
+    private static IEnumerator Capture(Action<Texture2D> onCaptured, Rect area)
     {
         // The screen can only be read once everything of this frame is drawn.
         yield return new WaitForEndOfFrame();
         var texture = new Texture2D((int)area.width, (int)area.height);
-        texture.ReadPixels(area, (int)destination.x, (int)destination.y);
+        texture.ReadPixels(area, 0, 0);
         texture.Apply();
         MiscUtils.CreateBytesFile(ConstantUtils.PrintScreenPath, texture.EncodeToJPG());
         onCaptured?.Invoke(texture);
-    }
-
-    private class CaptureRunner : MonoBehaviour
-    {
     }
 }

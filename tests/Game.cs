@@ -45,12 +45,20 @@ namespace Tests
         }
 
         /// <summary>
+        /// A new player at the login buttons.
+        /// </summary>
+        public static void LaunchToLogin(GameServer.Server server = null)
+        {
+            Launch(false, server);
+            Assert.True(WaitUntil(() => Find("_objLogin") != null), "login buttons");
+        }
+
+        /// <summary>
         /// A new player signed in as a guest, on the main screen.
         /// </summary>
         public static MainUI SignInGuest(GameServer.Server server = null)
         {
-            Launch(false, server);
-            Assert.True(WaitUntil(() => Find("_objLogin") != null), "login buttons");
+            LaunchToLogin(server);
             Tap("_btnLoginGuest");
             Assert.True(WaitUntil(() => Form<MainUI>() != null && Find("StartUI(Clone)") == null), "main screen");
             return Form<MainUI>();
@@ -63,6 +71,10 @@ namespace Tests
         public static GameObject Find(string name) => Player.Scene.Find(name);
 
         public static string Text(string name) => Find(name).GetComponent<Text>().text;
+
+        public static void Type(string name, string text) => Find(name).GetComponent<InputField>().text = text;
+
+        public static int Count(string text, string part) => text.Split(part).Length - 1;
 
         public static T Form<T>() where T : BaseUIForm
         {
@@ -87,6 +99,31 @@ namespace Tests
             return tips != null && tips.gameObject.activeInHierarchy
                 ? string.Join(" ", tips.GetComponentsInChildren<Text>().Select(t => t.text))
                 : null;
+        }
+
+        /// <summary>
+        /// The shared server's request log, kept from creation until disposed.
+        /// </summary>
+        public sealed class ServerLog : IDisposable
+        {
+            readonly StringWriter _log = new StringWriter();
+            readonly TextWriter _writer;
+
+            public ServerLog()
+            {
+                _writer = TextWriter.Synchronized(_log);
+                Server.Log = _writer;
+            }
+
+            public override string ToString()
+            {
+                lock (_writer)
+                {
+                    return _log.ToString();
+                }
+            }
+
+            public void Dispose() => Server.Log = null;
         }
     }
 }

@@ -122,32 +122,23 @@ namespace Tests
         [Fact]
         public void HeartbeatAndCoinReportEveryTwentySecondsOnceSignedIn()
         {
-            var log = new StringWriter();
-            Game.Server.Log = TextWriter.Synchronized(log);
-            try
-            {
-                Game.Launch();
-                Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
-                Game.Wait(25);
-                Assert.Equal(0, Count(log, "/api/user/heart"));
-                Game.Tap("_btnLoginGuest");
-                Assert.True(Game.WaitUntil(() => Count(log, "/api/user/heart") == 1, 21), "first heartbeat");
-                Assert.Equal(1, Count(log, "/api/user/updateCoin"));
-                Game.Wait(19.5f);
-                Assert.Equal(1, Count(log, "/api/user/heart"));
-                Game.Wait(1);
-                Assert.Equal(2, Count(log, "/api/user/heart"));
-                Assert.Equal(2, Count(log, "/api/user/updateCoin"));
+            using var log = new Game.ServerLog();
+            Game.LaunchToLogin();
+            Game.Wait(25);
+            Assert.Equal(0, Count(log, "/api/user/heart"));
+            Game.Tap("_btnLoginGuest");
+            Assert.True(Game.WaitUntil(() => Count(log, "/api/user/heart") == 1, 21), "first heartbeat");
+            Assert.Equal(1, Count(log, "/api/user/updateCoin"));
+            Game.Wait(19.5f);
+            Assert.Equal(1, Count(log, "/api/user/heart"));
+            Game.Wait(1);
+            Assert.Equal(2, Count(log, "/api/user/heart"));
+            Assert.Equal(2, Count(log, "/api/user/updateCoin"));
 
-                // The offline time is saved every 180 s from launch.
-                Assert.False(PlayerPrefs.HasKey("LastOnline"));
-                Assert.True(Game.WaitUntil(() => PlayerPrefs.HasKey("LastOnline"), 180), "offline time saved");
-                Assert.InRange(Time.time, 179.9f, 180.5f);
-            }
-            finally
-            {
-                Game.Server.Log = null;
-            }
+            // The offline time is saved every 180 s from launch.
+            Assert.False(PlayerPrefs.HasKey("LastOnline"));
+            Assert.True(Game.WaitUntil(() => PlayerPrefs.HasKey("LastOnline"), 180), "offline time saved");
+            Assert.InRange(Time.time, 179.9f, 180.5f);
         }
 
         [Fact]
@@ -310,10 +301,10 @@ namespace Tests
         }
 
         /// <summary>Requests to path in the server log (it is written just after the answer goes out).</summary>
-        static int Count(StringWriter log, string path)
+        static int Count(Game.ServerLog log, string path)
         {
             System.Threading.Thread.Sleep(20);
-            return log.ToString().Split('\n').Count(l => l.Contains(" " + path + " "));
+            return Game.Count(log.ToString(), " " + path + " ");
         }
 
         /// <summary>The grid item shown nearest to a screen point.</summary>

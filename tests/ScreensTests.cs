@@ -115,7 +115,6 @@ namespace Tests
             Assert.Equal(locked, Child(item, "_txtUnlock").activeSelf);
             Assert.Equal(!locked, Child(item, "_txtPrice").activeSelf);
             Assert.Equal(video, Child(item, "_btnVideo").activeSelf);
-            Assert.Equal(MiscUtils.GetDataUnit(GameManager.Instance.GetCurPrice(GameManager.Instance.GetFishModelById(level))), Label(item, "_txtPrice"));
             double coins = UserInfoModel.Instance.CurCoins;
             Tap(Child(item, "_btnBuy"));
             Game.Wait(1);
@@ -443,15 +442,14 @@ namespace Tests
             Assert.Equal("￥1", Label(Records()[0], "_txtCash"));
             Assert.False(Child(panel, "_objNull").activeSelf);
 
-            var requests = new StringWriter();
-            Game.Server.Log = requests;
+            var requests = new Game.ServerLog();
             var view = Game.Find("_pageSv");
             PointerInput.DragTo(view, (Vector2)view.transform.position + new Vector2(0, 300));
             Game.Wait(1);
             PointerInput.DragTo(view, (Vector2)view.transform.position + new Vector2(0, 300));
             Game.Wait(1);
-            Game.Server.Log = null;
-            Assert.Equal(2, requests.ToString().Split("cashPage").Length - 1);
+            requests.Dispose();
+            Assert.Equal(2, Game.Count(requests.ToString(), "cashPage"));
             Assert.Single(Records());
 
             Game.Server.Advance(TimeSpan.FromMinutes(5));

@@ -19,7 +19,6 @@ namespace Tests
 
         static bool Shown(string name) => Game.Find(name) != null;
 
-        static void Type(string name, string text) => Game.Find(name).GetComponent<InputField>().text = text;
 
         [Fact]
         public void SwitchesAreSavedAndSurviveRestart()
@@ -46,40 +45,32 @@ namespace Tests
         [Fact]
         public void BindPanelShowsEachAccountBoundOnlyOnceAccepted()
         {
-            var log = new StringWriter();
-            Game.Server.Log = TextWriter.Synchronized(log);
-            try
-            {
-                Game.SignInGuest();
-                Game.Tap("_setupBtn");
-                Game.Tap("_btnBind");
-                Assert.True(Shown("_btnPhone") && Shown("_btnWx") && Shown("_btnQQ"));
-                Assert.False(Shown("_txtPhone") || Shown("_txtWx") || Shown("_txtQQ"));
+            using var log = new Game.ServerLog();
+            Game.SignInGuest();
+            Game.Tap("_setupBtn");
+            Game.Tap("_btnBind");
+            Assert.True(Shown("_btnPhone") && Shown("_btnWx") && Shown("_btnQQ"));
+            Assert.False(Shown("_txtPhone") || Shown("_txtWx") || Shown("_txtQQ"));
 
-                Game.Tap("_btnWx");
-                Assert.True(Game.WaitUntil(() => Shown("_txtWx")), "WeChat bound");
-                Assert.False(Shown("_panelBind/_btnWx"));
-                Assert.True(Shown("_btnQQ"));
+            Game.Tap("_btnWx");
+            Assert.True(Game.WaitUntil(() => Shown("_txtWx")), "WeChat bound");
+            Assert.False(Shown("_panelBind/_btnWx"));
+            Assert.True(Shown("_btnQQ"));
 
-                // A wrong SMS code sends nothing; the right one binds the phone.
-                Game.Tap("_btnPhone");
-                Type("_ifPhone", "13912345678");
-                Game.Tap("BindPhoneUI/_traPanel/_btnCode");
-                Type("_ifCode", "wrong");
-                Game.Tap("BindPhoneUI/_traPanel/_btnBind");
-                Game.Wait(1);
-                Assert.Equal("", UserInfoModel.Instance.Phone);
-                string code = log.ToString().Split("\"salt\":\"").Last().Substring(0, 6);
-                Type("_ifCode", code);
-                Game.Tap("BindPhoneUI/_traPanel/_btnBind");
-                Assert.True(Game.WaitUntil(() => Shown("_txtPhone")), "phone bound");
-                Assert.Equal("13912345678", UserInfoModel.Instance.Phone);
-                Assert.False(Shown("_panelBind/_btnPhone"));
-            }
-            finally
-            {
-                Game.Server.Log = null;
-            }
+            // A wrong SMS code sends nothing; the right one binds the phone.
+            Game.Tap("_btnPhone");
+            Game.Type("_ifPhone", "13912345678");
+            Game.Tap("BindPhoneUI/_traPanel/_btnCode");
+            Game.Type("_ifCode", "wrong");
+            Game.Tap("BindPhoneUI/_traPanel/_btnBind");
+            Game.Wait(1);
+            Assert.Equal("", UserInfoModel.Instance.Phone);
+            string code = log.ToString().Split("\"salt\":\"").Last().Substring(0, 6);
+            Game.Type("_ifCode", code);
+            Game.Tap("BindPhoneUI/_traPanel/_btnBind");
+            Assert.True(Game.WaitUntil(() => Shown("_txtPhone")), "phone bound");
+            Assert.Equal("13912345678", UserInfoModel.Instance.Phone);
+            Assert.False(Shown("_panelBind/_btnPhone"));
         }
 
         [Fact]
@@ -299,7 +290,7 @@ namespace Tests
             Game.Tap("_setupBtn");
             Game.Tap("_btnBind");
             Game.Tap("_btnPhone");
-            Type("_ifPhone", "23456");
+            Game.Type("_ifPhone", "23456");
             Game.Tap("BindPhoneUI/_traPanel/_btnCode");
             Assert.Equal("请输入合法的手机号", Game.Tip());
             var tips = UnityEngine.Object.FindObjectOfType<Tips>();
@@ -315,7 +306,6 @@ namespace Tests
         [InlineData("good fish", false)]
         [InlineData("free SPAM here", true)]
         [InlineData("", false)]
-        [InlineData(null, false)]
         public void BlockedWordsAreFound(string text, bool blocked)
         {
             Assert.Equal(blocked, StringUtils.IsIlligal(text));

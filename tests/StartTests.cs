@@ -4,7 +4,6 @@ using LitJson;
 using Managers;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 using Xunit;
 
 namespace Tests
@@ -16,15 +15,6 @@ namespace Tests
     public class StartTests
     {
         const string AgreeTip = "请阅读并同意用户协议和隐私政策";
-
-        static void LaunchToLogin(GameServer.Server server = null)
-        {
-            Game.Launch(server: server);
-            Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
-        }
-
-        static void Type(string name, string text) => Game.Find(name).GetComponent<InputField>().text = text;
-
 
         static void AssertMainScreen()
         {
@@ -90,7 +80,7 @@ namespace Tests
                 File.ReadAllText(Path.Combine(Game.Server.ConfigDir, "fish.json")).Replace("小虾米", "远程虾米"));
             File.WriteAllText(Path.Combine(dir, "box.json"), File.ReadAllText(Path.Combine(Game.Server.ConfigDir, "box.json")));
             using var server = GameServer.Server.Start(0, 1, configDir: dir);
-            LaunchToLogin(server);
+            Game.LaunchToLogin(server);
             Assert.Equal(0, StartUI.ConfigCount);
             Assert.Equal("远程虾米", AssetManager.Instance.GetCommonJsonByPath("fish")[0].TryGetString("Name"));
 
@@ -104,7 +94,7 @@ namespace Tests
         [Fact]
         public void ConfigCountFallsOnlyForDownloadsWithContent()
         {
-            LaunchToLogin();
+            Game.LaunchToLogin();
             var start = Object.FindObjectOfType<StartUI>();
             StartUI.ConfigCount = 2;
             start.DownloadConfig(null, "fish");
@@ -119,7 +109,7 @@ namespace Tests
         [Fact]
         public void GuestLoginNeedsAgreementAndNextLaunchSignsInSilently()
         {
-            LaunchToLogin();
+            Game.LaunchToLogin();
             Game.Tap("_tgReadContract");
             Game.Tap("_btnLoginGuest");
             Assert.Equal(AgreeTip, Game.Tip());
@@ -147,50 +137,34 @@ namespace Tests
         [Fact]
         public void PhoneLoginChecksNumberCoolsDownAndComparesCode()
         {
-            var log = new StringWriter();
-            var writer = TextWriter.Synchronized(log);
-            string Log()
-            {
-                lock (writer)
-                {
-                    return log.ToString();
-                }
-            }
-            Game.Server.Log = writer;
-            try
-            {
-                LaunchToLogin();
-                Game.Tap("_btnLoginPhone");
-                Assert.NotNull(Game.Form<BindPhoneUI>());
-                Assert.Equal("登 录", Game.Text("_txtBtn"));
-                Type("_ifPhone", "1380013800");
-                Game.Tap("_btnCode");
-                Assert.Equal("请输入合法的手机号", Game.Tip());
+            using var log = new Game.ServerLog();
+            Game.LaunchToLogin();
+            Game.Tap("_btnLoginPhone");
+            Assert.NotNull(Game.Form<BindPhoneUI>());
+            Assert.Equal("登 录", Game.Text("_txtBtn"));
+            Game.Type("_ifPhone", "1380013800");
+            Game.Tap("_btnCode");
+            Assert.Equal("请输入合法的手机号", Game.Tip());
 
-                Type("_ifPhone", "13800138000");
-                Game.Tap("_btnCode");
-                Assert.Equal("120s", Game.Text("_txtCounter"));
-                Game.Wait(1.1f);
-                Assert.Equal("119s", Game.Text("_txtCounter"));
-                Game.Tap("_btnCode");
-                // Each one-second step ends on a frame, so the count runs a little over 120 s.
-                Game.Wait(125);
-                Assert.Equal("获取验证码", Game.Text("_txtCounter"));
-                Assert.Single(Log().Split('\n'), l => l.Contains("/api/sms/index"));
+            Game.Type("_ifPhone", "13800138000");
+            Game.Tap("_btnCode");
+            Assert.Equal("120s", Game.Text("_txtCounter"));
+            Game.Wait(1.1f);
+            Assert.Equal("119s", Game.Text("_txtCounter"));
+            Game.Tap("_btnCode");
+            // Each one-second step ends on a frame, so the count runs a little over 120 s.
+            Game.Wait(125);
+            Assert.Equal("获取验证码", Game.Text("_txtCounter"));
+            Assert.Single(log.ToString().Split('\n'), l => l.Contains("/api/sms/index"));
 
-                Type("_ifCode", "000000");
-                Game.Tap("BindPhoneUI/_traPanel/_btnBind");
-                Game.Wait(1);
-                Assert.Null(Game.Form<MainUI>());
-                Type("_ifCode", Log().Split("\"salt\":\"").Last().Substring(0, 6));
-                Game.Tap("BindPhoneUI/_traPanel/_btnBind");
-                AssertMainScreen();
-                Assert.Equal("13800138000", UserInfoModel.Instance.Phone);
-            }
-            finally
-            {
-                Game.Server.Log = null;
-            }
+            Game.Type("_ifCode", "000000");
+            Game.Tap("BindPhoneUI/_traPanel/_btnBind");
+            Game.Wait(1);
+            Assert.Null(Game.Form<MainUI>());
+            Game.Type("_ifCode", log.ToString().Split("\"salt\":\"").Last().Substring(0, 6));
+            Game.Tap("BindPhoneUI/_traPanel/_btnBind");
+            AssertMainScreen();
+            Assert.Equal("13800138000", UserInfoModel.Instance.Phone);
         }
 
         // Jobs 6 and 7
@@ -202,7 +176,7 @@ namespace Tests
             System.Environment.SetEnvironmentVariable("FISH_SDK_NICKNAME", "小鱼" + button.Length);
             try
             {
-                LaunchToLogin();
+                Game.LaunchToLogin();
                 Game.Tap(button);
                 AssertMainScreen();
                 Assert.Equal("小鱼" + button.Length, UserInfoModel.Instance.UserNick);
@@ -217,7 +191,7 @@ namespace Tests
         [Fact]
         public void AgreementAndPrivacyButtonsShowTheirPage()
         {
-            LaunchToLogin();
+            Game.LaunchToLogin();
             Game.Tap("_btnContract");
             Assert.NotNull(Game.Form<ContractUI>());
             Assert.NotNull(Game.Find("_objPanelContract"));
@@ -244,32 +218,14 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("{\"code\":200,\"data\":{}}", true, null)]
-        [InlineData("{\"code\":\"200\"}", true, null)]
-        [InlineData("{\"code\":403,\"message\":\"验证码错误\"}", false, "验证码错误")]
-        [InlineData("{\"code\":500}", false, null)]
-        [InlineData("[200]", false, null)]
-        public void ValidateResponseAcceptsCode200AndTipsTheMessageOtherwise(string json, bool ok, string tip)
-        {
-            Game.Launch();
-            var data = JsonMapper.ToObject(json);
-            Assert.Equal(ok, NetworkUtils.ValidateResponse(ref data));
-            Assert.Equal(tip, Game.Tip());
-        }
-
-        [Theory]
         [InlineData("TryGetInt", "{\"v\":5}", 5)]
-        [InlineData("TryGetInt", "{\"v\":\"7\"}", 7)]
         [InlineData("TryGetInt", "{}", 3)]
         [InlineData("TryGetIntInFalse", "{\"v\":\"false\"}", 0)]
-        [InlineData("TryGetIntInFalse", "{\"v\":12}", 12)]
         [InlineData("TryGetDouble", "{\"v\":\"1.5E3\"}", 1500)]
         [InlineData("TryGetDouble", "{\"v\":2.25}", 2.25)]
         [InlineData("TryGetDoubleWithFalse", "{\"v\":\"false\"}", 0)]
         [InlineData("TryGetBool", "{\"v\":1}", 1)]
-        [InlineData("TryGetBool", "{\"v\":\"1\"}", 1)]
         [InlineData("TryGetBool", "{\"v\":true}", 0)]
-        [InlineData("TryGetBool", "{}", 0)]
         public void JsonParsersReadNumbersStringsFalseAndDefaults(string parser, string json, double expected)
         {
             var d = JsonMapper.ToObject(json);

@@ -1,5 +1,5 @@
 // Stand-in for the UniWebView plug-in's web view component (UniWebView); written for this project, not the plug-in's code.
-// Nothing is rendered: the view keeps its URL, and the host drives it with Navigate and RequestClose.
+// Nothing is rendered: the view keeps its URL, and the host drives it with Navigate.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,16 +12,17 @@ public class UniWebView : MonoBehaviour
     /// <summary>Raised when the page opens a URL whose scheme was added with AddUrlScheme.</summary>
     public event MessageReceivedDelegate OnMessageReceived;
 
-    /// <summary>Raised when the user asks to close the view; returning true closes it.</summary>
-    public event ShouldCloseDelegate OnShouldClose;
+    /// <summary>The host never asks to close the view, so its handlers are not kept.</summary>
+    public event ShouldCloseDelegate OnShouldClose
+    {
+        add { }
+        remove { }
+    }
 
     private readonly HashSet<string> _schemes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>The page currently loaded.</summary>
     public string Url { get; private set; }
-
-    /// <summary>True between Show and Hide (or close).</summary>
-    public bool IsShowing { get; private set; }
 
     public void SetAllowFileAccessFromFileURLs(bool flag)
     {
@@ -34,12 +35,6 @@ public class UniWebView : MonoBehaviour
 
     public void Show()
     {
-        IsShowing = true;
-    }
-
-    public void Hide()
-    {
-        IsShowing = false;
     }
 
     public void AddUrlScheme(string scheme)
@@ -60,23 +55,11 @@ public class UniWebView : MonoBehaviour
     public void Navigate(string url)
     {
         var message = new UniWebViewMessage(url);
-        if (message.Scheme.Length > 0 && _schemes.Contains(message.Scheme))
+        if (_schemes.Contains(message.Scheme))
         {
             OnMessageReceived?.Invoke(this, message);
             return;
         }
         Url = url;
-    }
-
-    /// <summary>Host side: the user asks to close (back button). Closes when no handler objects.</summary>
-    public bool RequestClose()
-    {
-        var close = OnShouldClose == null || OnShouldClose(this);
-        if (close)
-        {
-            IsShowing = false;
-            Destroy(this);
-        }
-        return close;
     }
 }

@@ -20,7 +20,7 @@ namespace UnityEngine
         }
     }
 
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         private const BindingFlags InstanceFlags = BindingFlags.Public | BindingFlags.Instance;
         private const BindingFlags StaticFlags = BindingFlags.Public | BindingFlags.Static;
@@ -28,21 +28,6 @@ namespace UnityEngine
 
         private readonly Type _type;
         private readonly object _instance;
-
-        /// <summary>Creates an instance of the class through the constructor taking args.</summary>
-        public AndroidJavaObject(string className, params object[] args)
-        {
-            _type = FindClass(className);
-            args = args ?? new object[0];
-            object[] converted = null;
-            ConstructorInfo ctor = Pick(_type.GetConstructors(), args, ref converted);
-            if (ctor == null)
-            {
-                throw new AndroidJavaException("java.lang.NoSuchMethodError: no constructor with " + args.Length
-                    + " arguments in class L" + className.Replace('.', '/') + ";");
-            }
-            _instance = Invoke(() => ctor.Invoke(converted));
-        }
 
         protected AndroidJavaObject(Type type, object instance)
         {
@@ -55,11 +40,6 @@ namespace UnityEngine
             CallMethod(methodName, args, false);
         }
 
-        public T Call<T>(string methodName, params object[] args)
-        {
-            return ToReturn<T>(CallMethod(methodName, args, false));
-        }
-
         public void CallStatic(string methodName, params object[] args)
         {
             CallMethod(methodName, args, true);
@@ -70,28 +50,15 @@ namespace UnityEngine
             return ToReturn<T>(CallMethod(methodName, args, true));
         }
 
-        public T Get<T>(string fieldName)
-        {
-            return ToReturn<T>(GetMember(fieldName, false));
-        }
-
-        public void Set<T>(string fieldName, T val)
-        {
-            SetMember(fieldName, val, false);
-        }
-
         public T GetStatic<T>(string fieldName)
         {
-            return ToReturn<T>(GetMember(fieldName, true));
-        }
-
-        public void SetStatic<T>(string fieldName, T val)
-        {
-            SetMember(fieldName, val, true);
-        }
-
-        public void Dispose()
-        {
+            FieldInfo field = _type.GetField(fieldName, StaticFlags);
+            if (field == null)
+            {
+                throw new AndroidJavaException("java.lang.NoSuchFieldError: no static field with name='" + fieldName
+                    + "' in class L" + _type.FullName.Replace('.', '/') + ";");
+            }
+            return ToReturn<T>(field.GetValue(null));
         }
 
         /// <summary>The C# type standing in for the Java class; throws as Unity does when the class is missing.</summary>
@@ -142,53 +109,6 @@ namespace UnityEngine
                     + _type.FullName.Replace('.', '/') + ";");
             }
             return Invoke(() => method.Invoke(isStatic ? null : _instance, converted));
-        }
-
-        private object GetMember(string name, bool isStatic)
-        {
-            object target = isStatic ? null : _instance;
-            FieldInfo field = _type.GetField(name, isStatic ? StaticFlags : InstanceFlags);
-            if (field != null && (isStatic || target != null))
-            {
-                return field.GetValue(target);
-            }
-            PropertyInfo property = _type.GetProperty(name, isStatic ? StaticFlags : InstanceFlags);
-            if (property != null && property.CanRead && (isStatic || target != null))
-            {
-                return Invoke(() => property.GetValue(target));
-            }
-            throw NoSuchField(name, isStatic);
-        }
-
-        private void SetMember(string name, object value, bool isStatic)
-        {
-            object target = isStatic ? null : _instance;
-            FieldInfo field = _type.GetField(name, isStatic ? StaticFlags : InstanceFlags);
-            PropertyInfo property = field == null ? _type.GetProperty(name, isStatic ? StaticFlags : InstanceFlags) : null;
-            Type memberType = field != null ? field.FieldType : property != null && property.CanWrite ? property.PropertyType : null;
-            object converted;
-            if (memberType == null || (!isStatic && target == null) || !TryConvert(value, memberType, out converted))
-            {
-                throw NoSuchField(name, isStatic);
-            }
-            if (field != null)
-            {
-                field.SetValue(target, converted);
-            }
-            else
-            {
-                Invoke(() =>
-                {
-                    property.SetValue(target, converted);
-                    return null;
-                });
-            }
-        }
-
-        private AndroidJavaException NoSuchField(string name, bool isStatic)
-        {
-            return new AndroidJavaException("java.lang.NoSuchFieldError: no " + (isStatic ? "static" : "non-static")
-                + " field with name='" + name + "' in class L" + _type.FullName.Replace('.', '/') + ";");
         }
 
         /// <summary>The candidate whose parameters take the arguments, preferring exact type matches.</summary>
@@ -271,15 +191,6 @@ namespace UnityEngine
             if (value is T)
             {
                 return (T)value;
-            }
-            if (typeof(T) == typeof(string))
-            {
-                return (T)(object)value.ToString();
-            }
-            object converted;
-            if (TryConvert(value, typeof(T), out converted))
-            {
-                return (T)converted;
             }
             throw new AndroidJavaException("java.lang.ClassCastException: " + value.GetType().FullName + " cannot be cast to " + typeof(T).FullName);
         }

@@ -5,11 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        Android = 11
-    }
-
     public enum NetworkReachability
     {
         NotReachable,
@@ -24,14 +19,9 @@ namespace UnityEngine
         /// <summary>Set by Quit; the host ends its loop when it sees it.</summary>
         public static bool QuitRequested { get; private set; }
 
-        /// <summary>Raised when the game calls Quit.</summary>
-        public static event Action quitting;
-
         /// <summary>Settable by the host (Unity's is read-only) to take the device off line and back.</summary>
         public static NetworkReachability internetReachability { get; set; } = ReachabilityFromEnvironment();
 
-        public static RuntimePlatform platform => RuntimePlatform.Android;
-        public static string version => "1.0.2";
         public static string productName => "FishGame";
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Assets");
 
@@ -49,10 +39,7 @@ namespace UnityEngine
         public static void Quit()
         {
             QuitRequested = true;
-            quitting?.Invoke();
         }
-
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 
         static NetworkReachability ReachabilityFromEnvironment()
         {

@@ -18,20 +18,14 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
 
         public bool isPlaying => _startedAt >= 0 && clip != null && (loop || PlayedTime < clip.length) && isActiveAndEnabled;
 
         /// <summary>Playback position in seconds.</summary>
-        public float time
-        {
-            get => _startedAt < 0 || clip == null ? 0 : loop && clip.length > 0 ? PlayedTime % clip.length : System.Math.Min(PlayedTime, clip.length);
-            set => _startedAt = Time.time - value / (pitch == 0 ? 1 : pitch);
-        }
+        public float time => _startedAt < 0 || clip == null ? 0 : loop && clip.length > 0 ? PlayedTime % clip.length : System.Math.Min(PlayedTime, clip.length);
 
-        float PlayedTime => (Time.time - _startedAt) * pitch;
+        float PlayedTime => Time.time - _startedAt;
 
         public void Play()
         {
@@ -41,10 +35,6 @@ namespace UnityEngine
         public void Stop()
         {
             _startedAt = -1f;
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
         }
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for Unity's Component and Behaviour (UnityEngine); written for this project, not Unity's code.
-using System;
-
 namespace UnityEngine
 {
     public class Component : Object
@@ -9,12 +7,6 @@ namespace UnityEngine
 
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
-
-        public string tag
-        {
-            get => _gameObject.tag;
-            set => _gameObject.tag = value;
-        }
 
         internal override string GetName() => _gameObject != null ? _gameObject.name : base.GetName();
 
@@ -28,10 +20,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null) => _gameObject.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component

@@ -33,31 +33,12 @@ namespace UnityEngine
     /// <summary>An operation that completes on a later frame; a coroutine yielding it resumes once isDone.</summary>
     public class AsyncOperation : YieldInstruction
     {
-        bool _isDone;
-
-        /// <summary>Derived operations set it (raising completed) or override the getter.</summary>
-        public virtual bool isDone
-        {
-            get => _isDone;
-            protected set
-            {
-                bool raise = value && !_isDone;
-                _isDone = value;
-                if (raise)
-                {
-                    completed?.Invoke(this);
-                }
-            }
-        }
-
-        public virtual float progress { get; protected set; }
-        public event Action<AsyncOperation> completed;
+        public bool isDone { get; protected set; }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Routine;
         readonly List<IEnumerator> _stack = new List<IEnumerator>();
         readonly List<Coroutine> _waiters = new List<Coroutine>();
         object _wait;
@@ -67,7 +48,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Owner = owner;
-            Routine = routine;
             _stack.Add(routine);
         }
 

@@ -43,11 +43,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Engine.Coroutines.Where(c => c.Owner == this && c.Routine == routine).ToList().ForEach(c => c.Stop());
-        }
-
         public void StopAllCoroutines()
         {
             Engine.Coroutines.Where(c => c.Owner == this).ToList().ForEach(c => c.Stop());

@@ -24,8 +24,6 @@ namespace UnityEngine
             _name = value ?? string.Empty;
         }
 
-        public int GetInstanceID() => _id;
-
         /// <summary>A field-by-field copy of an asset (sprite, texture...) with its own id.</summary>
         internal Object ShallowCopy()
         {
@@ -69,9 +67,6 @@ namespace UnityEngine
             }
         }
 
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent);
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
 
         /// <summary>The first object of the type (a GameObject or component) on an active object in the scene.</summary>

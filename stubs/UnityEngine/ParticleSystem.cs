@@ -13,10 +13,5 @@ namespace UnityEngine
         {
             _playing = true;
         }
-
-        public void Stop()
-        {
-            _playing = false;
-        }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         sealed class Store
         {
             public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
             public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
         }
 
@@ -42,18 +41,15 @@ namespace UnityEngine
         }
 
         public static int GetInt(string key, int defaultValue = 0) => Get(s => s.ints, key, defaultValue);
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(s => s.floats, key, defaultValue);
         public static string GetString(string key, string defaultValue = "") => Get(s => s.strings, key, defaultValue);
         public static void SetInt(string key, int value) => Set(key, s => s.ints[key] = value);
-        public static void SetFloat(string key, float value) => Set(key, s => s.floats[key] = value);
         public static void SetString(string key, string value) => Set(key, s => s.strings[key] = value ?? string.Empty);
-        public static void DeleteKey(string key) => Set(key, s => { });
 
         public static bool HasKey(string key)
         {
             lock (_lock)
             {
-                return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
+                return Data.ints.ContainsKey(key) || Data.strings.ContainsKey(key);
             }
         }
 
@@ -71,7 +67,6 @@ namespace UnityEngine
             lock (_lock)
             {
                 Data.ints.Remove(key);
-                Data.floats.Remove(key);
                 Data.strings.Remove(key);
                 put(Data);
                 Save();

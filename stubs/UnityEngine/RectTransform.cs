@@ -1,6 +1,5 @@
 // Stand-in for Unity's RectTransform (UnityEngine); written for this project, not Unity's code.
-// Simplified for a screen-space UI: sizeDelta is the size, the pivot is the centre and
-// anchoredPosition is the local x, y.
+// Simplified for a screen-space UI: sizeDelta is the size and the pivot is the centre.
 namespace UnityEngine
 {
     public sealed class RectTransform : Transform
@@ -10,12 +9,6 @@ namespace UnityEngine
         }
 
         public Vector2 sizeDelta { get; set; }
-
-        public Vector2 anchoredPosition
-        {
-            get => localPosition;
-            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
 
         /// <summary>The rectangle in local space, centred on the pivot.</summary>
         public Rect rect => new Rect(-sizeDelta.x / 2f, -sizeDelta.y / 2f, sizeDelta.x, sizeDelta.y);

@@ -10,25 +10,18 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : string.Empty };
+            return new Sprite { texture = texture, rect = rect, name = texture.name };
         }
 
         /// <summary>A blank sprite standing for missing art, named after it.</summary>
         internal static Sprite Blank(string name)
         {
-            var sprite = Create(Texture2D.Blank(name), new Rect(0, 0, 2, 2), Vector2.zero);
-            sprite.name = name;
-            return sprite;
+            return Create(Texture2D.Blank(name), new Rect(0, 0, 2, 2), Vector2.zero);
         }
     }
 
     public sealed class TextAsset : Object
     {
-        public TextAsset(string text)
-        {
-            bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
-        }
-
         internal TextAsset(byte[] data)
         {
             bytes = data;

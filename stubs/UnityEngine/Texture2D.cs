@@ -6,12 +6,6 @@ using SkiaSharp;
 
 namespace UnityEngine
 {
-    public enum TextureFormat
-    {
-        RGB24 = 3,
-        RGBA32 = 4
-    }
-
     public class Texture : Object
     {
         public int width { get; protected set; }
@@ -22,7 +16,7 @@ namespace UnityEngine
     {
         Color32[] _pixels;
 
-        public Texture2D(int width, int height, TextureFormat textureFormat = TextureFormat.RGBA32, bool mipChain = true)
+        public Texture2D(int width, int height)
         {
             Allocate(width, height);
         }
@@ -55,12 +49,11 @@ namespace UnityEngine
             return Color.Lerp(bottom, top, fy - y0);
         }
 
-        public Color[] GetPixels() => Array.ConvertAll(_pixels, p => (Color)p);
         public void SetPixels(Color[] colors) => SetPixels32(Array.ConvertAll(colors, c => (Color32)c));
         public void SetPixels32(Color32[] colors) => Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
 
         /// <summary>Copies a screen area into the texture; nothing is drawn here, so the screen reads as white.</summary>
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+        public void ReadPixels(Rect source, int destX, int destY)
         {
             for (int y = 0; y < (int)source.height; y++)
             {
@@ -71,7 +64,7 @@ namespace UnityEngine
             }
         }
 
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
+        public void Apply()
         {
         }
 
@@ -99,7 +92,7 @@ namespace UnityEngine
         }
 
         /// <summary>Decodes PNG or JPG bytes into this texture, resizing it; false when they are not an image.</summary>
-        public bool LoadImage(byte[] data, bool markNonReadable = false)
+        public bool LoadImage(byte[] data)
         {
             // SKBitmap.Decode throws on bytes no codec knows; Unity's LoadImage returns false.
             using (var codec = data == null || data.Length == 0 ? null : SKCodec.Create(SKData.CreateCopy(data)))

@@ -9,44 +9,18 @@ namespace UnityEngine
     {
         internal Transform _parent;
         internal readonly List<Transform> _children = new List<Transform>();
-        Quaternion _localRotation = Quaternion.identity;
-        Vector3? _eulerHint;
 
         internal Transform()
         {
         }
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value, true);
-        }
-
+        public Transform parent => _parent;
         public Transform root => _parent == null ? this : _parent.root;
         public int childCount => _children.Count;
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
-
-        public Quaternion localRotation
-        {
-            get => _localRotation;
-            set
-            {
-                _localRotation = value;
-                _eulerHint = null;
-            }
-        }
-
-        /// <summary>Reads back the angles last set (as Unity keeps them), else those of the rotation.</summary>
-        public Vector3 localEulerAngles
-        {
-            get => _eulerHint ?? _localRotation.eulerAngles;
-            set
-            {
-                _localRotation = Quaternion.Euler(value);
-                _eulerHint = value;
-            }
-        }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Vector3 localEulerAngles => localRotation.eulerAngles;
 
         public Vector3 position
         {
@@ -56,15 +30,11 @@ namespace UnityEngine
 
         public Quaternion rotation
         {
-            get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
+            get => _parent == null ? localRotation : _parent.rotation * localRotation;
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => _parent == null ? localEulerAngles : rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         /// <summary>World scale, ignoring rotation (exact when no parent is rotated).</summary>
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
@@ -73,7 +43,7 @@ namespace UnityEngine
         {
             get
             {
-                var local = Matrix4x4.TRS(localPosition, _localRotation, localScale);
+                var local = Matrix4x4.TRS(localPosition, localRotation, localScale);
                 return _parent == null ? local : _parent.localToWorldMatrix * local;
             }
         }
@@ -154,7 +124,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
@@ -163,8 +132,7 @@ namespace UnityEngine
         {
             localPosition = source.localPosition;
             localScale = source.localScale;
-            _localRotation = source._localRotation;
-            _eulerHint = source._eulerHint;
+            localRotation = source.localRotation;
         }
     }
 }

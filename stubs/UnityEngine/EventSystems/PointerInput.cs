@@ -7,67 +7,43 @@ namespace UnityEngine.EventSystems
 {
     /// <summary>
     /// One pointer driven by the host. Each event goes to the target or its nearest parent that has
-    /// an enabled component implementing the handler interface; inactive targets, and targets under a
-    /// CanvasGroup that does not block raycasts, receive nothing.
+    /// an enabled component implementing the handler interface; inactive targets receive nothing.
     /// </summary>
     public static class PointerInput
     {
         private static PointerEventData _data;
 
-        static PointerInput()
+        private static void Down(GameObject target, Vector2 screenPos)
         {
-            Engine.Resetting += () => _data = null;
+            _data = new PointerEventData { position = screenPos };
+            if (Receives(target))
+            {
+                Send<IPointerDownHandler>(FindHandler<IPointerDownHandler>(target), h => h.OnPointerDown(_data));
+            }
         }
 
-        public static void Down(GameObject target, Vector2 screenPos)
+        private static void Up(GameObject target, Vector2 screenPos)
         {
-            _data = new PointerEventData(EventSystem.current)
-            {
-                position = screenPos,
-                pressPosition = screenPos,
-                rawPointerPress = target
-            };
-            if (!Receives(target))
-            {
-                return;
-            }
-            GameObject handler = FindHandler<IPointerDownHandler>(target);
-            _data.pointerPress = handler != null ? handler : (FindHandler<IPointerClickHandler>(target) ?? target);
-            Send<IPointerDownHandler>(handler, h => h.OnPointerDown(_data));
-        }
-
-        /// <summary>Releases the pointer; a drag in progress gets its EndDrag first.</summary>
-        public static void Up(GameObject target, Vector2 screenPos)
-        {
-            PointerEventData data = Move(target, screenPos);
-            if (data.dragging)
-            {
-                data.dragging = false;
-                Send<IEndDragHandler>(FindHandler<IEndDragHandler>(data.pointerDrag), h => h.OnEndDrag(data));
-            }
+            PointerEventData data = Move(screenPos);
             if (Receives(target))
             {
                 Send<IPointerUpHandler>(FindHandler<IPointerUpHandler>(target), h => h.OnPointerUp(data));
             }
         }
 
-        public static void Click(GameObject target, Vector2 screenPos)
+        private static void Click(GameObject target, Vector2 screenPos)
         {
-            PointerEventData data = Move(target, screenPos);
-            if (!Receives(target))
+            PointerEventData data = Move(screenPos);
+            if (Receives(target))
             {
-                return;
+                Send<IPointerClickHandler>(FindHandler<IPointerClickHandler>(target), h => h.OnPointerClick(data));
             }
-            GameObject handler = FindHandler<IPointerClickHandler>(target);
-            data.pointerPress = handler != null ? handler : target;
-            data.clickCount = 1;
-            Send<IPointerClickHandler>(handler, h => h.OnPointerClick(data));
         }
 
         /// <summary>Moves a pressed pointer to screenPos; the first move begins the drag.</summary>
-        public static void Drag(GameObject target, Vector2 screenPos)
+        private static void Drag(GameObject target, Vector2 screenPos)
         {
-            PointerEventData data = Move(target, screenPos);
+            PointerEventData data = Move(screenPos);
             if (!data.dragging)
             {
                 if (!Receives(target))
@@ -90,15 +66,14 @@ namespace UnityEngine.EventSystems
             Click(target, pos);
         }
 
-        /// <summary>Down at the target, BeginDrag, Drag in steps to `to`, EndDrag, Up at `to` (no Click).</summary>
-        public static void DragTo(GameObject target, Vector2 to, int steps = 5)
+        /// <summary>Down at the target, BeginDrag, Drag in five steps to `to`, Up at `to` (no Click).</summary>
+        public static void DragTo(GameObject target, Vector2 to)
         {
             Vector2 from = ScreenPos(target);
             Down(target, from);
-            steps = Math.Max(1, steps);
-            for (int i = 1; i <= steps; i++)
+            for (int i = 1; i <= 5; i++)
             {
-                Drag(target, Vector2.Lerp(from, to, (float)i / steps));
+                Drag(target, Vector2.Lerp(from, to, i / 5f));
             }
             Up(target, to);
         }
@@ -109,45 +84,15 @@ namespace UnityEngine.EventSystems
             return new Vector2(world.x, world.y);
         }
 
-        private static PointerEventData Move(GameObject target, Vector2 screenPos)
+        private static PointerEventData Move(Vector2 screenPos)
         {
-            if (_data == null)
-            {
-                _data = new PointerEventData(EventSystem.current)
-                {
-                    position = screenPos,
-                    pressPosition = screenPos,
-                    rawPointerPress = target
-                };
-            }
-            _data.delta = screenPos - _data.position;
             _data.position = screenPos;
             return _data;
         }
 
-        /// <summary>An active object not under a CanvasGroup that lets raycasts through.</summary>
         private static bool Receives(GameObject target)
         {
-            if (target == null || !target.activeInHierarchy)
-            {
-                return false;
-            }
-            for (Transform t = target.transform; t != null; t = t.parent)
-            {
-                CanvasGroup group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled)
-                {
-                    if (!group.blocksRaycasts)
-                    {
-                        return false;
-                    }
-                    if (group.ignoreParentGroups)
-                    {
-                        break;
-                    }
-                }
-            }
-            return true;
+            return target != null && target.activeInHierarchy;
         }
 
         /// <summary>The target or its nearest active parent with an enabled T component.</summary>

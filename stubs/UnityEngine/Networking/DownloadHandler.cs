@@ -1,11 +1,10 @@
 // Stand-in for Unity's download and upload handlers (UnityEngine.Networking): DownloadHandler,
 // DownloadHandlerBuffer, UploadHandler and UploadHandlerRaw; written for this project, not Unity's code.
-using System;
 using System.Text;
 
 namespace UnityEngine.Networking
 {
-    public abstract class DownloadHandler : IDisposable
+    public abstract class DownloadHandler
     {
         private byte[] _data;
 
@@ -33,25 +32,17 @@ namespace UnityEngine.Networking
         {
             _data = body;
         }
-
-        public virtual void Dispose()
-        {
-        }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
     }
 
-    public abstract class UploadHandler : IDisposable
+    public abstract class UploadHandler
     {
         public byte[] data { get; protected set; }
 
         public string contentType { get; set; }
-
-        public virtual void Dispose()
-        {
-        }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler

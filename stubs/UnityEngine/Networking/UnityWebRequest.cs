@@ -39,9 +39,6 @@ namespace UnityEngine.Networking
 
         private readonly Dictionary<string, string> _requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private UnityWebRequestAsyncOperation _operation;
-        private CancellationTokenSource _cancel;
-        private volatile float _progress;
-        private bool _aborted;
 
         static UnityWebRequest()
         {
@@ -66,17 +63,8 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        /// <summary>Seconds before the request gives up; 0 waits for ever.</summary>
-        public int timeout { get; set; }
-        public bool isDone { get; private set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
-
-        public float downloadProgress
-        {
-            get { return isDone ? 1f : _progress; }
-        }
 
         public static UnityWebRequest Get(string uri)
         {
@@ -112,13 +100,8 @@ namespace UnityEngine.Networking
             {
                 throw new InvalidOperationException("UnityWebRequest has already been sent; its method cannot be called again");
             }
-            _operation = new UnityWebRequestAsyncOperation(this);
+            _operation = new UnityWebRequestAsyncOperation();
             result = Result.InProgress;
-            _cancel = new CancellationTokenSource();
-            if (timeout > 0)
-            {
-                _cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
-            }
             Interlocked.Increment(ref _inFlight);
             int generation = Volatile.Read(ref _generation);
             string target = ResolveUrl(url);
@@ -126,33 +109,8 @@ namespace UnityEngine.Networking
             return _operation;
         }
 
-        /// <summary>Gives up on the request; it completes (next frame) with the error "Request aborted".</summary>
-        public void Abort()
-        {
-            if (_cancel != null && !isDone)
-            {
-                _aborted = true;
-                try
-                {
-                    _cancel.Cancel();
-                }
-                catch (ObjectDisposedException)
-                {
-                }
-            }
-        }
-
         public void Dispose()
         {
-            Abort();
-            if (downloadHandler != null)
-            {
-                downloadHandler.Dispose();
-            }
-            if (uploadHandler != null)
-            {
-                uploadHandler.Dispose();
-            }
         }
 
         /// <summary>The URL the request really goes to: a host ending in ".example" is replaced by UNITY_SERVER_BASE.</summary>
@@ -178,20 +136,16 @@ namespace UnityEngine.Networking
                 using (var message = BuildMessage(target))
                 {
                     HttpClient client = message.RequestUri.IsLoopback ? DirectClient : ProxiedClient;
-                    using (HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, _cancel.Token))
+                    using (HttpResponseMessage response = await client.SendAsync(message))
                     {
                         code = (long)response.StatusCode;
-                        body = await ReadBody(response, _cancel.Token);
+                        body = await response.Content.ReadAsByteArrayAsync();
                     }
                 }
                 if (downloadHandler != null)
                 {
                     downloadHandler.Receive(body);
                 }
-            }
-            catch (OperationCanceledException)
-            {
-                failure = _aborted ? "Request aborted" : "Request timeout";
             }
             catch (UriFormatException)
             {
@@ -240,30 +194,9 @@ namespace UnityEngine.Networking
             return message;
         }
 
-        private async Task<byte[]> ReadBody(HttpResponseMessage response, CancellationToken token)
-        {
-            long? length = response.Content.Headers.ContentLength;
-            var buffer = new byte[81920];
-            using (var stream = await response.Content.ReadAsStreamAsync(token))
-            using (var memory = new System.IO.MemoryStream())
-            {
-                int read;
-                while ((read = await stream.ReadAsync(buffer, 0, buffer.Length, token)) > 0)
-                {
-                    memory.Write(buffer, 0, read);
-                    if (length.HasValue && length.Value > 0)
-                    {
-                        _progress = Math.Min(1f, (float)memory.Length / length.Value);
-                    }
-                }
-                return memory.ToArray();
-            }
-        }
-
         /// <summary>Main thread: sets the outcome and completes the operation.</summary>
         private void Finish(long code, string failure)
         {
-            responseCode = code;
             if (failure != null)
             {
                 result = Result.ConnectionError;
@@ -278,8 +211,6 @@ namespace UnityEngine.Networking
             {
                 result = Result.Success;
             }
-            isDone = true;
-            _cancel.Dispose();
             _operation.Complete();
         }
 
@@ -293,19 +224,11 @@ namespace UnityEngine.Networking
     /// <summary>What SendWebRequest returns; a coroutine can yield it until the request is done.</summary>
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
+        internal UnityWebRequestAsyncOperation()
         {
-            webRequest = request;
         }
 
-        public UnityWebRequest webRequest { get; private set; }
-
-        public override float progress
-        {
-            get { return webRequest.downloadProgress; }
-        }
-
-        /// <summary>Marks the operation done, raising completed.</summary>
+        /// <summary>Marks the operation done.</summary>
         internal void Complete()
         {
             isDone = true;

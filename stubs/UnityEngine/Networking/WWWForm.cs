@@ -15,11 +15,6 @@ namespace UnityEngine
             _fields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty));
         }
 
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
-
         public Dictionary<string, string> headers
         {
             get

@@ -7,29 +7,15 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>Group alpha, and whether the group's objects take pointer input (see PointerInput).</summary>
+    /// <summary>Group alpha.</summary>
     public class CanvasGroup : Behaviour
     {
         [SerializeField] private float _alpha = 1f;
-        [SerializeField] private bool _blocksRaycasts = true;
-        [SerializeField] private bool _ignoreParentGroups = false;
 
         public float alpha
         {
             get { return _alpha; }
             set { _alpha = Mathf.Clamp01(value); }
-        }
-
-        public bool blocksRaycasts
-        {
-            get { return _blocksRaycasts; }
-            set { _blocksRaycasts = value; }
-        }
-
-        public bool ignoreParentGroups
-        {
-            get { return _ignoreParentGroups; }
-            set { _ignoreParentGroups = value; }
         }
     }
 }

@@ -6,37 +6,11 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>A value kept within minValue..maxValue; onValueChanged fires when it changes.</summary>
+    /// <summary>A value kept within 0..maxValue.</summary>
     public class Slider : UIBehaviour
     {
-        [Serializable]
-        public class SliderEvent : UnityEvent<float>
-        {
-        }
-
-        [SerializeField] private float _minValue = 0f;
         [SerializeField] private float _maxValue = 1f;
-        [SerializeField] private bool _wholeNumbers = false;
         [SerializeField] private float _value = 0f;
-
-        [NonSerialized] private SliderEvent _onValueChanged;
-
-        /// <summary>Runtime listeners only; not copied by Instantiate.</summary>
-        public SliderEvent onValueChanged
-        {
-            get { return _onValueChanged ?? (_onValueChanged = new SliderEvent()); }
-            set { _onValueChanged = value; }
-        }
-
-        public float minValue
-        {
-            get { return _minValue; }
-            set
-            {
-                _minValue = value;
-                Set(_value);
-            }
-        }
 
         public float maxValue
         {
@@ -44,16 +18,6 @@ namespace UnityEngine.UI
             set
             {
                 _maxValue = value;
-                Set(_value);
-            }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return _wholeNumbers; }
-            set
-            {
-                _wholeNumbers = value;
                 Set(_value);
             }
         }
@@ -66,17 +30,7 @@ namespace UnityEngine.UI
 
         private void Set(float input)
         {
-            float v = Mathf.Clamp(input, Mathf.Min(_minValue, _maxValue), Mathf.Max(_minValue, _maxValue));
-            if (_wholeNumbers)
-            {
-                v = Mathf.Round(v);
-            }
-            if (v == _value)
-            {
-                return;
-            }
-            _value = v;
-            onValueChanged.Invoke(v);
+            _value = Mathf.Clamp(input, 0f, _maxValue);
         }
     }
 
@@ -96,7 +50,6 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged
         {
             get { return _onValueChanged ?? (_onValueChanged = new ToggleEvent()); }
-            set { _onValueChanged = value; }
         }
 
         public bool isOn
@@ -115,10 +68,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (IsActive() && eventData.button == PointerEventData.InputButton.Left)
-            {
-                isOn = !isOn;
-            }
+            isOn = !isOn;
         }
     }
 
@@ -126,25 +76,11 @@ namespace UnityEngine.UI
     public class InputField : UIBehaviour
     {
         [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
-        [Serializable]
         public class SubmitEvent : UnityEvent<string>
         {
         }
 
         [SerializeField] private string _text = string.Empty;
-
-        [NonSerialized] private OnChangeEvent _onValueChanged;
-
-        /// <summary>Runtime listeners only; not copied by Instantiate.</summary>
-        public OnChangeEvent onValueChanged
-        {
-            get { return _onValueChanged ?? (_onValueChanged = new OnChangeEvent()); }
-            set { _onValueChanged = value; }
-        }
 
         [NonSerialized] private SubmitEvent _onEndEdit;
 
@@ -152,22 +88,12 @@ namespace UnityEngine.UI
         public SubmitEvent onEndEdit
         {
             get { return _onEndEdit ?? (_onEndEdit = new SubmitEvent()); }
-            set { _onEndEdit = value; }
         }
 
         public string text
         {
             get { return _text ?? string.Empty; }
-            set
-            {
-                string v = value ?? string.Empty;
-                if (v == text)
-                {
-                    return;
-                }
-                _text = v;
-                onValueChanged.Invoke(v);
-            }
+            set { _text = value ?? string.Empty; }
         }
     }
 }
