@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -190,7 +191,9 @@ namespace Tests
                 }
             }
             var source = new RGBLuminanceSource(lum, tex.width, tex.height, RGBLuminanceSource.BitmapFormat.Gray8);
-            return new QRCodeReader().decode(new BinaryBitmap(new HybridBinarizer(source))).Text;
+            // A generated code, read as one: the finder-pattern search misses a few percent of them.
+            var pure = new Dictionary<DecodeHintType, object> { { DecodeHintType.PURE_BARCODE, true } };
+            return new QRCodeReader().decode(new BinaryBitmap(new HybridBinarizer(source)), pure).Text;
         }
 
         [Fact]
