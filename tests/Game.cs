@@ -60,8 +60,16 @@ namespace Tests
         {
             LaunchToLogin(server);
             Tap("_btnLoginGuest");
-            Assert.True(WaitUntil(() => Form<MainUI>() != null && Find("StartUI(Clone)") == null), "main screen");
+            AssertMainScreen();
             return Form<MainUI>();
+        }
+
+        /// <summary>
+        /// Waits until the main screen shows and the start screen is gone.
+        /// </summary>
+        public static void AssertMainScreen()
+        {
+            Assert.True(WaitUntil(() => Form<MainUI>() != null && Find("StartUI(Clone)") == null), "main screen");
         }
 
         public static bool WaitUntil(Func<bool> condition, float seconds = 30) => Player.Scene.WaitUntil(condition, seconds);

@@ -16,11 +16,6 @@ namespace Tests
     {
         const string AgreeTip = "请阅读并同意用户协议和隐私政策";
 
-        static void AssertMainScreen()
-        {
-            Assert.True(Game.WaitUntil(() => Game.Form<MainUI>() != null && Game.Find("StartUI(Clone)") == null), "main screen");
-        }
-
         // Job 1
         [Fact]
         public void LaunchFillsLoadingBarLoadsFishAndChecksVersion()
@@ -118,7 +113,7 @@ namespace Tests
 
             Game.Tap("_tgReadContract");
             Game.Tap("_btnLoginGuest");
-            AssertMainScreen();
+            Game.AssertMainScreen();
             string uid = UserInfoModel.Instance.UserId;
             Assert.False(string.IsNullOrEmpty(uid));
 
@@ -163,7 +158,7 @@ namespace Tests
             Assert.Null(Game.Form<MainUI>());
             Game.Type("_ifCode", log.ToString().Split("\"salt\":\"").Last().Substring(0, 6));
             Game.Tap("BindPhoneUI/_traPanel/_btnBind");
-            AssertMainScreen();
+            Game.AssertMainScreen();
             Assert.Equal("13800138000", UserInfoModel.Instance.Phone);
         }
 
@@ -178,7 +173,7 @@ namespace Tests
             {
                 Game.LaunchToLogin();
                 Game.Tap(button);
-                AssertMainScreen();
+                Game.AssertMainScreen();
                 Assert.Equal("小鱼" + button.Length, UserInfoModel.Instance.UserNick);
             }
             finally
