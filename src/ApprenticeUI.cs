@@ -73,6 +73,7 @@ public class ApprenticeUI : UIGF.BaseUIForm
         base.Close();
         UIUtils.DestroyChildren(_traContent);
         _lstAllItems.Clear();
+        _pageNum = 1;
     }
 
     void RefreshView()
@@ -127,8 +128,8 @@ public class ApprenticeUI : UIGF.BaseUIForm
                 _lstAllItems.Add(item);
             }
             RefreshView();
-            GetPageCallback();
         }
+        GetPageCallback();
     }
 
     void BindListener()

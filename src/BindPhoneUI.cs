@@ -116,7 +116,8 @@ public class BindPhoneUI : UIGF.BaseUIForm
 
     void BindOrLoginClick(GameObject go)
     {
-        if (!string.IsNullOrEmpty(_ifCode.text) && _ifCode.text == _code)
+        // The server compares the code with the one it sent by SMS.
+        if (!string.IsNullOrEmpty(_ifCode.text))
         {
             if (!string.IsNullOrEmpty(_ifPhone.text))
             {

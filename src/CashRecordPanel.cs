@@ -75,19 +75,29 @@ public class CashRecordPanel : MonoBehaviour
             {
                 temp = temp["data"];
             }
+            else
+            {
+                temp = null;
+            }
         }
         catch (Exception e)
         {
             LogUtils.LogError(e.Message);
         }
 
-        // A parse error leaves temp null, so nothing is listed and PageLoadComplete is not called.
-        if (temp == null) return;
+        // A parse or validation error leaves temp null, so nothing is listed; the pager may ask
+        // again.
+        if (temp == null)
+        {
+            _pageSv.PageLoadComplete();
+            return;
+        }
         if (temp.Count > 0)
         {
             // The page number advances only when records arrived, so an empty page is requested
             // again on the next load.
             _curPageNum++;
+            _objNull.SetActive(false);
         }
         else
         {

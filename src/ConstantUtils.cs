@@ -27,7 +27,7 @@ public class ConstantUtils
     static public readonly string audioPath = Path.Combine(BundleRootName, "Audio");
 
     //! AB包集合的文件夹名称(依据不同的平台而定)，用于确定压缩包名称
-    static public readonly string AssetBundleStorePath = System.IO.Path.Combine("jar:file//", Application.dataPath, "AssetBundle", ChannelUtils.GetPlatform().ToString());
+    static public readonly string AssetBundleStorePath = "jar:file://" + System.IO.Path.Combine(Application.dataPath, "AssetBundle", ChannelUtils.GetPlatform().ToString());
 
     public const string CommonJsonName = "CommonRes";
     public const string UIJsonName = "UI";

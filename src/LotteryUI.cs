@@ -106,8 +106,8 @@ public class LotteryUI : BaseUIForm
         // the slot angle, e.g. -135 lands between -120 and -106.
         var randomPlus = UnityEngine.Random.Range(endZ + 15, endZ + 30);
 
-        // Ten full turns backwards plus the offset, added to the current angle over 5 s.
-        _traPointer.DOLocalRotate(new Vector3(0, 0, -3600 + randomPlus), 5.0f, RotateMode.LocalAxisAdd).SetEase(Ease.OutQuint).onComplete = () =>
+        // Ten full turns backwards to the offset angle, added to the current angle over 5 s.
+        _traPointer.DOLocalRotate(new Vector3(0, 0, -3600 + randomPlus - _traPointer.localEulerAngles.z), 5.0f, RotateMode.LocalAxisAdd).SetEase(Ease.OutQuint).onComplete = () =>
         {
             _isInLottery = false;
             if (type == TypeCoin)
@@ -237,14 +237,15 @@ public class LotteryUI : BaseUIForm
                 rewardJd = Utils.JsonUtils.MatchJsonDataByKey(rewardJd, rewardId.ToString(), "Id")[0];
                 var rewardType = rewardJd.TryGetInt("GiftType");
                 Lottery(rewardType, rewardNum);
+                // The flag is cleared when the 5 s tween ends, so Close and another spin wait for it.
+                return;
             }
         }
         catch (Exception e)
         {
             LogUtils.LogError(e.Message, true);
         }
-        // The flag is cleared here, before the 5 s tween ends, so Close and another spin are not
-        // blocked during the animation.
+        // No spin started, so the wheel is free again at once.
         _isInLottery = false;
     }
 }

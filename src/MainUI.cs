@@ -825,8 +825,8 @@ public class MainUI : BaseUIForm
     }
 
     /// <summary>
-    /// The slot is filled before the coin check. If the player cannot pay, only a tip is shown and
-    /// the slot level is not reset here.
+    /// The slot is filled before the coin check. If the player cannot pay, the slot is emptied again
+    /// and a tip is shown.
     /// </summary>
     public void BuyOneFish(int level, double price, System.Action buyAction)
     {
@@ -849,6 +849,7 @@ public class MainUI : BaseUIForm
         }
         else
         {
+            _lstAllItems[emptyPos].SetLevel(0);
             TipManager.Instance.OpenTips("金币不足");
             SetImmediateBuyInfo("");
         }
@@ -1093,6 +1094,11 @@ public class MainUI : BaseUIForm
         {
             return;
         }
+        // The fish on sale keeps the selection until its sale ends.
+        if (_isInSale)
+        {
+            return;
+        }
         _selIndex = selIndex;
         if (_lstAllItems[selIndex].Level == 0)
         {
@@ -1160,6 +1166,7 @@ public class MainUI : BaseUIForm
     {
         if (_isInSale)
         {
+            _isInDrag = false;
             _sellBtn.transform.DOScale(1, 0.2f);
             SellPanel.OpenSellPanel(_lstAllItems[_selIndex].Level, FishSaleCallback);
         }
@@ -1624,9 +1631,14 @@ public class MainUI : BaseUIForm
         }
         yield return WaitforUtils.WaitForSeconds(0.2f);
 
-        foreach (var key in _dictRuningFish.Keys)
+        // A copy of the keys, as fish may start or stop running during the waits.
+        foreach (var key in new List<int>(_dictRuningFish.Keys))
         {
             yield return WaitforUtils.WaitForSeconds(0.1f);
+            if (!_dictRuningFish.ContainsKey(key))
+            {
+                continue;
+            }
             _dictRuningFish[key].IsOnSpeedup = true;
             var cr = _dictRuningFish[key].transform.DOLocalPath(_lstPath, _dictRuningFish[key].IntervalSec / 2, PathType.CatmullRom).SetOptions(true)
                     .SetLookAt(0.01f).SetEase(Ease.Linear).SetLoops(-1);
@@ -1791,6 +1803,11 @@ public class MainUI : BaseUIForm
         catch (System.Exception ex)
         {
             LogUtils.LogError(ex.Message);
+        }
+        // A refused sale returns the fish as a cancelled one does.
+        if (_isInSale)
+        {
+            FishSaleCallback(false);
         }
     }
 
@@ -1963,7 +1980,8 @@ public class MainUI : BaseUIForm
             else if (showChestCount == 1)
             {
                 GenerateChest();
-                _ChestTimeRuning = true;
+                // The chest just made may be the last one of the day.
+                _ChestTimeRuning = maxGetCount > 1;
             }
             else
             {

@@ -109,7 +109,8 @@ public class MainUIEvent : MonoBehaviour
             else if (num == 1)
             {
                 GenerateEvent();
-                _eventTimeRuning = true;
+                // The event just made may be the last one of the day.
+                _eventTimeRuning = eventRestCount > 1;
             }
             else
             {

@@ -43,6 +43,7 @@ public class MineUI : BaseUIForm
     private Timer _timerMine;
 
     private List<MineItem> _lstItems = new List<MineItem>();
+    private Coroutine _coroMinePos;
 
     //钻石矿配置
     private Dictionary<int, MineModel> _dictMineModels = new Dictionary<int, MineModel>();
@@ -97,14 +98,17 @@ public class MineUI : BaseUIForm
         int timeInterval = 0;
         int mineId = 0;
         JsonData data = null;
-        // A parse or validation failure leaves data as the raw object or null; only a null data
-        // skips the item update.
+        // A parse or validation failure leaves data null, which skips the item update.
         try
         {
             data = JsonMapper.ToObject(str);
             if (NetworkUtils.ValidateResponse(ref data))
             {
                 data = data["data"];
+            }
+            else
+            {
+                data = null;
             }
         }
         catch (Exception ex)
@@ -172,6 +176,10 @@ public class MineUI : BaseUIForm
     private void MineComplete()
     {
         _txtMine.SetActive(false);
+        if (_coroMinePos != null)
+        {
+            StopCoroutine(_coroMinePos);
+        }
         _imgTinyMine.gameObject.SetActive(false);
         _timerMine.CloseTimer(true);
         _timerMine.gameObject.SetActive(false);
@@ -258,8 +266,12 @@ public class MineUI : BaseUIForm
             MineComplete();
             _lstItems[id - 1].MComplete();
         };
-        // Each call starts another position coroutine; only Close stops them all.
-        StartCoroutine(SetMinePos());
+        // One position coroutine at a time; MineComplete and Close stop it.
+        if (_coroMinePos != null)
+        {
+            StopCoroutine(_coroMinePos);
+        }
+        _coroMinePos = StartCoroutine(SetMinePos());
     }
 
     //判断其他矿场有没有挖矿

@@ -339,7 +339,7 @@ public class RewardGetUI : BaseUIForm
         _btnFree.SetActive(_isFreeC);
         _btnDetail.SetActive(_isApprentice);
         _btnLottery.SetActive(_isLottery);
-        if (_isNormalC || _isNormalD||_isLottery)
+        if (_isNormalC || _isNormalD||_isLottery || _isSpeed || _isInvite)
         {
             _txtTitle.text = REWARD_TITLE_GET;
         }
@@ -357,10 +357,10 @@ public class RewardGetUI : BaseUIForm
         }
         else if (_isApprentice)
         {
-            // This branch leaves the title unchanged, so it keeps whatever text the previous
-            // showing set.
+            _txtTitle.text = REWARD_TITLE_GET;
             _txtApDiamondCount.text = normalCount.ToString();
             _txtApDesc.text = _appDesc;
+            _txtDefeat.text = StringUtils.Format(APPRENTICE, _defeatPer);
         }
         _txtDiamondCount.text = normalCount.ToString();
         _txtRDCount.text = StringUtils.Format("x{0}",MiscUtils.GetDataUnit(normalCount));

@@ -163,9 +163,8 @@ public class ShareManager : MonoBehaviour
         {
             imagePath = ConstantUtils.PrintScreenPath;
         }
-        // Writes raw texture bytes, not an encoded image, to the path handed to the native QQ
-        // share.
-        MiscUtils.CreateBytesFile(imagePath, shareThumbIcon.GetRawTextureData());
+        // The thumbnail goes to the native QQ share as a JPEG file.
+        MiscUtils.CreateBytesFile(imagePath, shareThumbIcon.EncodeToJPG());
         var sharePlatform = new AndroidJavaClass(QQShareUtils);
         sharePlatform.CallStatic("QQShareUrl", title, content, url, imagePath, Application.productName);
     }

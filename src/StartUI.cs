@@ -175,9 +175,8 @@ public class StartUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Only URLs whose last dot comes after a slash past index 0 are downloaded, yet ConfigCount
-    /// counts every URL. A skipped URL therefore keeps the counter above zero and login never
-    /// starts.
+    /// Only URLs whose last dot comes after a slash past index 0 are downloaded; ConfigCount counts
+    /// every URL, and a skipped one is counted off at once.
     /// </summary>
     void UpdateConfig(List<string> urls)
     {
@@ -198,22 +197,24 @@ public class StartUI : MonoBehaviour
                 StartCoroutine(Utils.NetworkUtils.DownloadText(url,
                     DownloadConfig, name));
             }
+            else if (--ConfigCount == 0)
+                StartCoroutine(StartLogin());
         }
     }
 
     /// <summary>
-    /// An empty or failed download does not decrement ConfigCount, so login waits for every file to
-    /// arrive with content.
+    /// An empty or failed download keeps the table in place but is counted off too, so login starts
+    /// once every file is done with.
     /// </summary>
     public void DownloadConfig(string content, string name)
     {
         if (!string.IsNullOrEmpty(content))
         {
             AssetManager.Instance.UpdateConfig(name, content);
-            --ConfigCount;
-            if (ConfigCount == 0)
-                StartCoroutine(StartLogin());
         }
+        --ConfigCount;
+        if (ConfigCount == 0)
+            StartCoroutine(StartLogin());
     }
 
     public void LoadComplete()
@@ -343,8 +344,8 @@ public class StartUI : MonoBehaviour
 
 
     /// <summary>
-    /// On success this saves the uid for silent login next launch. A failed response leaves the
-    /// login screen as it is.
+    /// On success this saves the uid for silent login next launch. A failed response shows the
+    /// login buttons (a silent login had hidden them).
     /// </summary>
     private void LoginCallback(UnityWebRequest uwr)
     {
@@ -370,6 +371,11 @@ public class StartUI : MonoBehaviour
             PlayerDataManager.StayLogin = true;
             PlayerDataManager.UserId = UserInfoModel.Instance.UserId;
         }
+        else
+        {
+            _objLogin.SetActive(true);
+            _sldLoading.gameObject.SetActive(false);
+        }
     }
 
     private void GetUserInfoCallback(UnityWebRequest uwr)
@@ -383,9 +389,15 @@ public class StartUI : MonoBehaviour
             UserInfoModel.Instance.LoginSuccess(ref d);
             UIGF.UIManager.Instance.OpenUiForm<MainUI>();
         }
+        else
+        {
+            // The start screen stays, with its login buttons, when no main screen opened.
+            _objLogin.SetActive(true);
+            _sldLoading.gameObject.SetActive(false);
+            return;
+        }
 
-        // Sent whether or not user info validated, and this object is destroyed only after that
-        // reply, so the start screen lives until then.
+        // This object is destroyed only after that reply, so the start screen lives until then.
         Utils.NetworkUtils.SendHttpPostRequest("https://fish-api.example/api/pupil/pop",
             Utils.NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId), ApprienceInfoCallback, true);
     }

@@ -110,17 +110,17 @@ public class TaskUI : BaseUIForm
                 _sequenceSignDays = json.TryGetInt("days");//! 当前连续签到的天数
                 _isDoubleToday = json.TryGetBool("isDouble");//! 今天是否已翻倍
                 _rewardCount = json.TryGetInt("diamond");//! 砖石奖励数量
+
+                //! 新增砖石
+                UserInfoModel.Instance.AddDiamonds(_rewardCount);
+
+                RefreshSign();
             }
         }
         catch (Exception ex)
         {
             LogUtils.LogError(ex.Message);
         }
-
-        //! 新增砖石
-        UserInfoModel.Instance.AddDiamonds(_rewardCount);
-
-        RefreshSign();
     }
     /// <summary>
     /// 任务和签到

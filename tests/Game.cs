@@ -72,6 +72,17 @@ namespace Tests
             Assert.True(WaitUntil(() => Form<MainUI>() != null && Find("StartUI(Clone)") == null), "main screen");
         }
 
+        /// <summary>
+        /// From here on the game's requests reach a new server that knows no user, so every answer
+        /// about the signed-in user is refused; dispose it when done.
+        /// </summary>
+        public static GameServer.Server Elsewhere()
+        {
+            var other = GameServer.Server.Start(0, 1);
+            Environment.SetEnvironmentVariable("UNITY_SERVER_BASE", other.BaseUrl);
+            return other;
+        }
+
         public static bool WaitUntil(Func<bool> condition, float seconds = 30) => Player.Scene.WaitUntil(condition, seconds);
 
         public static void Wait(float seconds) => Player.Scene.Wait(seconds);
@@ -130,6 +141,9 @@ namespace Tests
                     return _log.ToString();
                 }
             }
+
+            /// <summary>The code of the last SMS the server sent.</summary>
+            public string SmsCode() => ToString().Split("SMS to ").Last().Split(": ")[1].Substring(0, 6);
 
             public void Dispose() => Server.Log = null;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
@@ -99,6 +100,8 @@ namespace Tests
             Assert.Contains("ShareText scene=friend text=来养鱼", log);
             Assert.Contains("ShareUrl scene=favorite url=https://fish.example/i title=鱼塘", log);
             Assert.Contains("QQShareUrl title=鱼塘 content=来养鱼 url=https://fish.example/i image=" + Game.DataPath, log);
+            // The thumbnail handed over is a JPEG file.
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(ConstantUtils.PrintScreenPath).Take(2));
         }
 
         [Fact]

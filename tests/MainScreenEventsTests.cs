@@ -256,6 +256,28 @@ namespace Tests
         }
 
         /// <summary>
+        /// With one event left for the day, the one shown at launch is the last: no other follows.
+        /// </summary>
+        [Fact]
+        public void LastEventOfTheDayAtLaunchComesAlone()
+        {
+            Game.SignInGuest();
+            while (UserInfoModel.Instance.GetRestEventCount() > 1)
+            {
+                Game.Tap("_speedBtn");
+                Game.Tap("_btnClear");
+                Assert.True(Game.WaitUntil(() => Game.Form<EventUI>() == null), "event paid");
+            }
+            PlayerDataManager.LastOnlineTimeStamp = (Utils.DateUtils.GetCurTimeStamp() - 45).ToString();
+            PlayerDataManager.UnClearEventCount = 0;
+            Game.Launch(keepData: true);
+            Game.AssertMainScreen();
+            Assert.Equal(1, Events());
+            Game.Wait(35);
+            Assert.Equal(1, Events());
+        }
+
+        /// <summary>
         /// The countdown starts at the event's duration and drops a second a second; an event taken
         /// while one runs adds its duration to the end; at zero the speed-up ends.
         /// </summary>

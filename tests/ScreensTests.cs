@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -145,6 +144,18 @@ namespace Tests
             Assert.Equal(new[] { SignStatus.Doubled, SignStatus.Reach }.Concat(Enumerable.Repeat(SignStatus.UnReach, 5)), rows.Select(r => r.ItemStatus));
             Assert.Equal("已签", Label(rows[1], "_txtDays"));
             Assert.Equal("3天", Label(rows[2], "_txtDays"));
+
+            // A refused sign-in pays nothing and shows no reward.
+            Game.Form<RewardGetUI>()?.Close();
+            Tap(Child(task, "_btnClose"));
+            diamonds = UserInfoModel.Instance.CurDiamonds;
+            using (Game.Elsewhere())
+            {
+                Game.Tap("_taskBtn");
+                Game.Wait(1);
+            }
+            Assert.Null(Game.Form<RewardGetUI>());
+            Assert.Equal(diamonds, UserInfoModel.Instance.CurDiamonds);
         }
 
         [Fact]
@@ -218,7 +229,13 @@ namespace Tests
             Assert.True(Game.WaitUntil(() => Label(wheel, "_txtTimes") == "3/3"), "spins left");
 
             Tap(Child(wheel, "_objStartLot"));
+            // While the wheel turns, neither another spin nor closing is taken.
+            Game.Wait(1);
+            Tap(Child(wheel, "_objStartLot"));
+            Game.Tap("LotteryUI/BtnClose");
+            Assert.NotNull(Game.Form<LotteryUI>());
             Assert.True(Game.WaitUntil(() => Game.Form<RewardGetUI>() != null, 10), "reward pop-up");
+            AssertPointerOnSlotOf(wheel, kind);
             var reward = Game.Form<RewardGetUI>();
             Assert.True(Child(reward, shown).activeSelf);
             Assert.Equal(kind == LotteryUI.TypeLottery ? "3/4" : "2/3", Label(wheel, "_txtTimes"));
@@ -229,6 +246,14 @@ namespace Tests
             Game.Tap("_btnLottery");
             Assert.True(Game.WaitUntil(() => Game.Form<RewardGetUI>() != null, 10), "second pop-up");
             Assert.Equal(kind == LotteryUI.TypeLottery ? "3/5" : "1/3", Label(wheel, "_txtTimes"));
+            AssertPointerOnSlotOf(wheel, kind);
+        }
+
+        /// <summary>The pointer rests 15 to 29 degrees past one of the prize kind's slot angles.</summary>
+        static void AssertPointerOnSlotOf(LotteryUI wheel, int kind)
+        {
+            float angle = Child(wheel, "_traPointer").transform.localEulerAngles.z;
+            Assert.Contains(wheel._dictDegrees[kind], slot => ((angle - slot) % 360 + 360) % 360 is >= 14.5f and < 30);
         }
 
         [Fact]
@@ -278,6 +303,20 @@ namespace Tests
             Assert.True(TipSays("已获得翻倍奖励"));
             Assert.Equal(coins + 2 * reward, UserInfoModel.Instance.CurCoins);
             Assert.Equal(MineItem.MineAble, mines[0].MineStatus);
+
+            // A refused mine list leaves the screen idle, without an error.
+            Tap(Child(ui, "_btnClose"));
+            var thrown = new List<string>();
+            Action<string, string> onLog = (type, text) => thrown.Add(type);
+            Debug.Logged += onLog;
+            using (Game.Elsewhere())
+            {
+                Game.Tap("_workBtn");
+                Game.Wait(1);
+            }
+            Debug.Logged -= onLog;
+            Assert.DoesNotContain("Exception", thrown);
+            Assert.True(Child(ui, "_txtRest").activeSelf);
         }
 
         /// <summary>State from the left count, begin time (seconds ago, -1 not begun) and interval.</summary>
@@ -336,6 +375,7 @@ namespace Tests
             var pc = Game.Form<PersonalCenterUI>();
             Assert.True(Game.WaitUntil(() => Game.Form<RewardGetUI>() != null), "yesterday's reward");
             Assert.StartsWith("昨日最高分红", Label(Game.Form<RewardGetUI>(), "_txtApDesc"));
+            Assert.Matches("^击败[0-9]+%玩家$", Label(Game.Form<RewardGetUI>(), "_txtDefeat"));
             Assert.Equal("昵称：" + UserInfoModel.Instance.UserNick, Label(pc, "_txtNick"));
             Assert.Equal(Diamonds().ToString(), Label(pc, "_txtDiamonds"));
 
@@ -366,10 +406,16 @@ namespace Tests
         /// </summary>
         static CashUI BindAndWithdraw()
         {
+            using var log = new Game.ServerLog();
             Game.SignInGuest();
             Game.Tap("_headBtn");
             Game.Tap("PersonalCenterUI/_btnCash");
             var cash = Game.Form<CashUI>();
+            // No record yet: the list shows its empty notice.
+            var records = cash.GetComponentsInChildren<CashRecordPanel>(true)[0];
+            Game.Tap("_btnRecord");
+            Assert.True(Game.WaitUntil(() => Child(records, "_objNull").activeSelf), "empty notice");
+            Tap(Child(records, "_btnClose"));
             Game.Tap("_btnAlipay");
             var bind = Game.Form<BindPhoneUI>();
             Assert.Contains("先绑定手机", Label(bind, "_txtTips"));
@@ -378,7 +424,7 @@ namespace Tests
             Type(bind, "_ifPhone", phone);
             Tap(Child(bind, "_btnCode"));
             Game.Wait(1);
-            Type(bind, "_ifCode", (string)typeof(BindPhoneUI).GetField("_code", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bind));
+            Type(bind, "_ifCode", log.SmsCode());
             Tap(bind.GetComponentsInChildren<Transform>(true).First(t => t.name == "_btnBind" && t.parent.name == "_traPanel").gameObject);
             Assert.True(Game.WaitUntil(() => UserInfoModel.Instance.Phone == phone, 5), "phone bound");
 

@@ -58,7 +58,7 @@ namespace Tests
             Assert.False(Shown("_panelBind/_btnWx"));
             Assert.True(Shown("_btnQQ"));
 
-            // A wrong SMS code sends nothing; the right one binds the phone.
+            // The server refuses a wrong SMS code; the right one binds the phone.
             Game.Tap("_btnPhone");
             Game.Type("_ifPhone", "13912345678");
             Game.Tap("BindPhoneUI/_traPanel/_btnCode");
@@ -66,8 +66,7 @@ namespace Tests
             Game.Tap("BindPhoneUI/_traPanel/_btnBind");
             Game.Wait(1);
             Assert.Equal("", UserInfoModel.Instance.Phone);
-            string code = log.ToString().Split("\"salt\":\"").Last().Substring(0, 6);
-            Game.Type("_ifCode", code);
+            Game.Type("_ifCode", log.SmsCode());
             Game.Tap("BindPhoneUI/_traPanel/_btnBind");
             Assert.True(Game.WaitUntil(() => Shown("_txtPhone")), "phone bound");
             Assert.Equal("13912345678", UserInfoModel.Instance.Phone);
@@ -167,6 +166,11 @@ namespace Tests
             PointerInput.DragTo(Game.Find("_pageRect"), new Vector2(540, 1700));
             Assert.True(Game.WaitUntil(() => Amounts().Length == 12), "total page 2");
             Assert.Equal(Game.Text("_txtTotal"), "累计分红：" + Amounts().Sum());
+
+            // Reopened, the list starts again at its first page.
+            Game.Tap("ApprenticeUI/BtnClose");
+            Game.Tap("_inviteBtn");
+            Assert.True(Game.WaitUntil(() => Amounts().Length == 10), "first page again");
 
             Game.Tap("_btnGLue");
             Assert.True(Shown("_uiFeet"));

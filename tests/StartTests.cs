@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using LitJson;
 using Managers;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -85,19 +88,25 @@ namespace Tests
             Assert.Equal("远程虾米", GameManager.Instance.GetFishModelById(1).name);
         }
 
-        // The config count: a download that failed or came back empty is not counted as arrived.
+        // A listed table that comes back empty, fails or names no file is done with too (the
+        // shipped one stays), so login still starts.
         [Fact]
-        public void ConfigCountFallsOnlyForDownloadsWithContent()
+        public void LoginStartsWhenListedTablesComeEmptyFailOrNameNoFile()
         {
-            Game.LaunchToLogin();
+            string dir = Path.Combine(Path.GetTempPath(), "fishgame-config-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "box.json"), "");
+            using var server = GameServer.Server.Start(0, 1, configDir: dir);
+            Game.LaunchToLogin(server);
+            Assert.Equal(0, StartUI.ConfigCount);
+            Assert.NotEmpty(AssetManager.Instance.GetCommonJsonByPath("box"));
+
             var start = Object.FindObjectOfType<StartUI>();
-            StartUI.ConfigCount = 2;
-            start.DownloadConfig(null, "fish");
-            start.DownloadConfig("", "fish");
-            Assert.Equal(2, StartUI.ConfigCount);
-            start.DownloadConfig("[{\"LV\":1,\"Name\":\"新表\"}]", "fish");
-            Assert.Equal(1, StartUI.ConfigCount);
-            Assert.Equal("新表", AssetManager.Instance.GetCommonJsonByPath("fish")[0].TryGetString("Name"));
+            Game.Find("_objLogin").SetActive(false);
+            var urls = new List<string> { server.BaseUrl + "/config/missing.json", server.BaseUrl + "/config" };
+            typeof(StartUI).GetMethod("UpdateConfig", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(start, new object[] { urls });
+            Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null, 5), "login buttons");
+            Assert.Equal(0, StartUI.ConfigCount);
         }
 
         // Job 4 and the saved login
@@ -126,6 +135,11 @@ namespace Tests
             }), "silent login");
             Assert.False(buttons);
             Assert.Equal(uid, UserInfoModel.Instance.UserId);
+
+            // A server that refuses the saved user leaves the login buttons to the player.
+            using var other = GameServer.Server.Start(0, 1);
+            Game.Launch(keepData: true, server: other);
+            Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
         }
 
         // Job 5
@@ -152,11 +166,12 @@ namespace Tests
             Assert.Equal("获取验证码", Game.Text("_txtCounter"));
             Assert.Single(log.ToString().Split('\n'), l => l.Contains("/api/sms/index"));
 
+            // The server, not the client, compares the code with the one it sent.
             Game.Type("_ifCode", "000000");
             Game.Tap("BindPhoneUI/_traPanel/_btnBind");
-            Game.Wait(1);
+            Assert.True(Game.WaitUntil(() => Game.Tip() == "验证码错误", 5), "code refused by the server");
             Assert.Null(Game.Form<MainUI>());
-            Game.Type("_ifCode", log.ToString().Split("\"salt\":\"").Last().Substring(0, 6));
+            Game.Type("_ifCode", log.SmsCode());
             Game.Tap("BindPhoneUI/_traPanel/_btnBind");
             Game.AssertMainScreen();
             Assert.Equal("13800138000", UserInfoModel.Instance.Phone);
@@ -210,6 +225,16 @@ namespace Tests
             Assert.True(user.YestMaxCount >= user.YestReward);
             Game.Tap("_imgCloseNormal");
             Assert.Null(Game.Form<AnnounceUI>());
+
+            // User info refused after the login: the start screen stays, with its login buttons.
+            Game.LaunchToLogin();
+            PointerInput.Tap(Game.Find("_btnLoginGuest"));
+            using (Game.Elsewhere())
+            {
+                Game.Wait(2);
+                Assert.Null(Game.Form<MainUI>());
+                Assert.NotNull(Game.Find("_objLogin"));
+            }
         }
 
         [Theory]

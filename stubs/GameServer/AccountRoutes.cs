@@ -32,6 +32,8 @@ internal sealed partial class Api
     private readonly Store _store = new Store();
     private readonly Dictionary<string, Func<JsonNode>> _routes = new Dictionary<string, Func<JsonNode>>();
     private readonly Random _rnd;
+    /// <summary>The text of the last SMS sent, which the server's log shows.</summary>
+    public string LastSms { get; private set; }
     private readonly int _seed, _update;
     private readonly bool _force;
     private readonly string _base;
@@ -301,14 +303,16 @@ internal sealed partial class Api
         return phone.Length == 11 && phone[0] == '1' && phone.All(char.IsDigit);
     }
 
-    /// <summary>BindPhoneUI compares the typed code with "salt", so the code is handed back.</summary>
+    /// <summary>The code goes by SMS only (here the log); login and binding check it.</summary>
     private JsonNode Sms()
     {
+        LastSms = "";
         string phone = Str("phone");
         Fail(!IsPhone(phone), 400, "请输入合法的手机号");
         string code = _rnd.Next(100000, 1000000).ToString();
         _store.Codes[phone] = code;
-        return new JsonObject { ["salt"] = code };
+        LastSms = "SMS to " + phone + ": " + code;
+        return null;
     }
 
     private void CheckCode(string phone, string code)

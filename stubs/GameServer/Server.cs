@@ -106,6 +106,7 @@ public sealed class Server : IDisposable
         int status = 404;
         string type = "text/plain";
         byte[] body = Encoding.UTF8.GetBytes("not found");
+        string sms = "";
         try
         {
             if (path.StartsWith("/api/", StringComparison.Ordinal))
@@ -116,6 +117,7 @@ public sealed class Server : IDisposable
                     var envelope = _api.Call(path.Substring(1), form, out bool known);
                     status = known ? 200 : 404;
                     body = Encoding.UTF8.GetBytes(envelope.ToJsonString(JsonOptions));
+                    sms = path == "/api/sms/index" ? " " + _api.LastSms : "";
                 }
                 type = "application/json; charset=utf-8";
             }
@@ -141,7 +143,7 @@ public sealed class Server : IDisposable
         {
         }
         // The SMS code goes to the log, standing in for the text message the player would read.
-        Log?.WriteLine(ctx.Request.HttpMethod + " " + path + " -> " + status + (path == "/api/sms/index" ? " " + Encoding.UTF8.GetString(body) : ""));
+        Log?.WriteLine(ctx.Request.HttpMethod + " " + path + " -> " + status + sms);
     }
 
     /// <summary>Query string plus the x-www-form-urlencoded body (as WWWForm sends it).</summary>

@@ -68,9 +68,6 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>The pixel bytes as stored (RGBA, rows from the bottom).</summary>
-        public byte[] GetRawTextureData() => MemoryMarshal.AsBytes(_pixels.AsSpan()).ToArray();
-
         public byte[] EncodeToPNG() => Encode(SKEncodedImageFormat.Png, 100);
         public byte[] EncodeToJPG(int quality = 75) => Encode(SKEncodedImageFormat.Jpeg, quality);
 
