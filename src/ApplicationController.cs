@@ -135,10 +135,9 @@ public class ApplicationController : MonoBehaviour
 
     private void ResLoadCompleted()
     {
-        // The counter is decremented before computing progress, so with 4 resources the calls add
-        // 100/3, 100/2, 100/1, then 100/0 (infinity).
+        // Each of the 4 resources adds a quarter of the bar.
         _resCount--;
-        startUI.AddLoadingProgress(100f / _resCount);
+        startUI.AddLoadingProgress(100f / 4);
         
         // Network waiting and game init start only after all four resources report completion.
         if (_resCount <= 0)

@@ -174,6 +174,7 @@ public class BindPhoneUI : UIGF.BaseUIForm
 
         if (remainTimeStamp > 0)
         {
+            _isCodeCD = true;
             _txtCounter.text = remainTimeStamp + "s";
             do
             {

@@ -160,12 +160,12 @@ public class CashUI : UIGF.BaseUIForm
                 _dict.Add("uid", UserInfoModel.Instance.UserId);
                 _dict.Add("channel", "2");
                 _dict.Add("amount", _lstAllItems[_seleIndex].ServerCash.ToString());
-                NetworkUtils.SendHttpPostRequest("https://game-api.example/api/withdraws/confirm", NetworkUtils.GetParamSrc(_dict), CashRequestCallback);
+                NetworkUtils.SendHttpPostRequest("https://game-api.example/api/withdraws/confirm", NetworkUtils.GetParamSrc(_dict), _seleIndex, CashRequestCallback);
             }
         }
     }
 
-    private void CashRequestCallback(UnityEngine.Networking.UnityWebRequest uwr)
+    private void CashRequestCallback(UnityEngine.Networking.UnityWebRequest uwr, int index)
     {
         string response = uwr.downloadHandler.text;
 
@@ -176,9 +176,8 @@ public class CashUI : UIGF.BaseUIForm
             if (NetworkUtils.ValidateResponse(ref json))
             {
                 TipManager.Instance.OpenTips(json.TryGetString("message"));
-                // Uses _seleIndex at callback time, so changing the selection while the request is
-                // in flight deducts that option's diamond cost.
-                UserInfoModel.Instance.AddDiamonds(-_lstAllItems[_seleIndex].Diamond);
+                // The option withdrawn, whatever is selected by the time the reply comes.
+                UserInfoModel.Instance.AddDiamonds(-_lstAllItems[index].Diamond);
             }
         }
         catch (System.Exception e)

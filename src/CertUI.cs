@@ -80,7 +80,11 @@ public class CertUI : UIGF.BaseUIForm
         UserInfoModel _model = UserInfoModel.Instance;
 
         // Downloads the head image only once; a cached sprite is reused for later opens.
-        if (!string.IsNullOrEmpty(_model.HeadUrl) && _model.UserHeadSpr == null)
+        if (_model.UserHeadSpr != null)
+        {
+            _imgHead.sprite = _model.UserHeadSpr;
+        }
+        else if (!string.IsNullOrEmpty(_model.HeadUrl) && _model.UserHeadSpr == null)
         {
             StartCoroutine(NetworkUtils.DownloadImage(_model.HeadUrl, SetUserHead));
         }

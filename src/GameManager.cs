@@ -281,6 +281,11 @@ public class GameManager : MonoBehaviour
         {
             pos.z = 0;
             _composeEffect.transform.position = pos;
+            // A merge while the effect plays restarts it.
+            if (_poseEffectCoro != null)
+            {
+                StopCoroutine(_poseEffectCoro);
+            }
             _poseEffectCoro = StartCoroutine(Effect_Compose());
         }
     }

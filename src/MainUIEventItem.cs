@@ -81,5 +81,7 @@ public class MainUIEventItem : MonoBehaviour
         sq.Append(transform.DOLocalMoveY(hight, 1));
         sq.Append(transform.DOLocalMoveY(originHight, 1));
         sq.SetLoops(-1);
+        // EventClick's DOKill on the transform stops it too.
+        sq.SetTarget(transform);
     }
 }

@@ -231,16 +231,16 @@ public class MineItem : MonoBehaviour
                 }
                 TipManager.Instance.OpenTips("已获得翻倍奖励");
             }
-           
-        }
 
-        if (_model.LeftNumber > 0)
-        {
-            MineStatus = 0;
-        }
-        else
-        {
-            MineStatus = MineOver;
+            // Left complete when the server did not record the receipt.
+            if (_model.LeftNumber > 0)
+            {
+                MineStatus = 0;
+            }
+            else
+            {
+                MineStatus = MineOver;
+            }
         }
         RefreshView();
     }

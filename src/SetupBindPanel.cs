@@ -148,7 +148,6 @@ public class SetupBindPanel : MonoBehaviour
         _qqId = openId;
         if (!string.IsNullOrEmpty(openId))
         {
-            _wxId = openId;
             var content = new Dictionary<string, string>
                 {
                     { "uid", UserInfoModel.Instance.UserId },

@@ -161,6 +161,7 @@ public class ShareUI : BaseUIForm
 
         // Always shows the first image on open, using the same cache-or-download path as
         // RefreshImage.
+        _curId = 0;
         string url = UserInfoModel.Instance.LstShareImage[0];
         string key = Utils.FileUtils.GetMd5Hash(url);
         string localUrl = StringUtils.Format("{0}{1}{2}", ConstantUtils.TemproryCacheTexturePath, key, ".png");

@@ -27,6 +27,7 @@ public class TaskUI_SignItem : MonoBehaviour
 
     private string _daysStr = string.Empty;
     private bool _isMister;
+    private Sequence _anim;
 
     public void Awake()
     {
@@ -45,12 +46,18 @@ public class TaskUI_SignItem : MonoBehaviour
 
     public void RefreshView()
     {
+        // One pulse at a time, and none once the day is doubled.
+        if (_anim != null)
+        {
+            _anim.Kill();
+        }
         if (ItemStatus == SignStatus.Reach)
         {
             Sequence anim = DOTween.Sequence();
             anim.SetLoops(-1);
             anim.Append(_btnDouble.transform.DOScale(1.2f, 0.5f));
             anim.Append(_btnDouble.transform.DOScale(1f, 0.5f));
+            _anim = anim;
         }
 
         _btnUnReach.SetActive(ItemStatus == SignStatus.UnReach);

@@ -36,6 +36,7 @@ public class Teaching : MonoBehaviour
     {
         UGUIEventListener.Get(_btnSkip).onClick = (a) =>
         {
+            _traHand.DOKill();
             Destroy(gameObject);
         };
     }

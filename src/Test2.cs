@@ -73,6 +73,10 @@ public class Test2 : MonoBehaviour
         {
             str = str.Replace("一十", "十");
         }
+        if (num == 0)
+        {
+            str = "零";
+        }
         Debug.LogError(str);
         return str;
     }

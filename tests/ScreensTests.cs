@@ -306,16 +306,19 @@ namespace Tests
 
             // A refused mine list leaves the screen idle, without an error.
             Tap(Child(ui, "_btnClose"));
-            var thrown = new List<string>();
-            Action<string, string> onLog = (type, text) => thrown.Add(type);
+            var logs = new List<string>();
+            Action<string, string> onLog = (type, text) => logs.Add(text);
             Debug.Logged += onLog;
+            bool logging = Debug.unityLogger.logEnabled;
+            Debug.unityLogger.logEnabled = true;
             using (Game.Elsewhere())
             {
                 Game.Tap("_workBtn");
                 Game.Wait(1);
             }
+            Debug.unityLogger.logEnabled = logging;
             Debug.Logged -= onLog;
-            Assert.DoesNotContain("Exception", thrown);
+            Assert.DoesNotContain(logs, l => l.Contains("Exception"));
             Assert.True(Child(ui, "_txtRest").activeSelf);
         }
 

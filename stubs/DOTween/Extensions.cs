@@ -120,6 +120,16 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>The object that DOKill finds the tween by.</summary>
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            if (t != null && t.active)
+            {
+                t.target = target;
+            }
+            return t;
+        }
+
         /// <summary>Number of loops, -1 forever; each loop restarts from the start values.</summary>
         public static T SetLoops<T>(this T t, int loops) where T : Tween
         {
