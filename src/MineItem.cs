@@ -232,7 +232,7 @@ public class MineItem : MonoBehaviour
                 TipManager.Instance.OpenTips("已获得翻倍奖励");
             }
 
-            // Left complete when the server did not record the receipt.
+            // Only a receipt the server recorded frees the mine; else it stays complete.
             if (_model.LeftNumber > 0)
             {
                 MineStatus = 0;
