@@ -10,7 +10,7 @@ using Utils;
 
 public class BindPhoneUI : UIGF.BaseUIForm
 {
-    private int _way = 1;
+    private int _way = WayLogin;
     [SerializeField] private InputField _ifPhone;
     [SerializeField] private InputField _ifCode;
     [SerializeField] private Text _txtBtn;

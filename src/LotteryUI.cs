@@ -47,10 +47,10 @@ public class LotteryUI : BaseUIForm
         var rateBuff = new int[2] { -90, -270 };
         var rateLottery = new int[4] { -45, -135, -225, -315 };
 
-        _dictDegrees.Add(1, rateCoin);
-        _dictDegrees.Add(2, rateDiamond);
-        _dictDegrees.Add(3, rateBuff);
-        _dictDegrees.Add(4, rateLottery);
+        _dictDegrees.Add(TypeCoin, rateCoin);
+        _dictDegrees.Add(TypeDiamond, rateDiamond);
+        _dictDegrees.Add(TypeBuff, rateBuff);
+        _dictDegrees.Add(TypeLottery, rateLottery);
         BindListener();
     }
 

@@ -504,7 +504,7 @@ public class MainUI : BaseUIForm
     {
         // Track capacity is fixed at ten arrows; UpdateArrow, IsLeftArrow and the "/10" count text
         // all assume this size.
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < ConstantUtils.MAX_ARROW_COUNT; i++)
         {
             MainUIArrow ma = Instantiate(_prefArrow, _startPanel);
             _lstArrows.Add(ma);
@@ -1399,7 +1399,7 @@ public class MainUI : BaseUIForm
                 if (!_lstArrows[i].isInPlace)
                 {
                     _lstArrows[i].SetStat(true);
-                    _txtFishCount.text = StringUtils.Format("{0}/10", 10 - i);
+                    _txtFishCount.text = StringUtils.Format("{0}/10", ConstantUtils.MAX_ARROW_COUNT - i);
                     return true;
                 }
             }
@@ -1408,7 +1408,7 @@ public class MainUI : BaseUIForm
                 if (!_lstArrows[i].isInPlace && i < _lstArrows.Count - 1)
                 {
                     _lstArrows[i + 1].SetStat(false);
-                    _txtFishCount.text = StringUtils.Format("{0}/10", 10 - GetArrowCount());
+                    _txtFishCount.text = StringUtils.Format("{0}/10", ConstantUtils.MAX_ARROW_COUNT - GetArrowCount());
                     return false;
                 }
             }

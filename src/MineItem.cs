@@ -81,7 +81,7 @@ public class MineItem : MonoBehaviour
         rewardCount = reward;
         if (beginTime <= 0)
         {
-            MineStatus =  leftNumber > 0 ? 0 : MineOver;
+            MineStatus =  leftNumber > 0 ? MineAble : MineOver;
         }
         else
         {
@@ -235,7 +235,7 @@ public class MineItem : MonoBehaviour
             // Only a receipt the server recorded frees the mine; else it stays complete.
             if (_model.LeftNumber > 0)
             {
-                MineStatus = 0;
+                MineStatus = MineAble;
             }
             else
             {

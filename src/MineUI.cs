@@ -200,11 +200,11 @@ public class MineUI : BaseUIForm
             //判断类型
             if (mine.Time > 1000)
             {
-                mine.RewardType = 2;
+                mine.RewardType = MineItem.RewardDiamond;
             }
             else
             {
-                mine.RewardType = 1;
+                mine.RewardType = MineItem.RewardCoin;
             }
             item.Init(this, mine);
             _lstItems.Add(item);
@@ -279,7 +279,7 @@ public class MineUI : BaseUIForm
     {
         foreach (MineItem mine in _lstItems)
         {
-            if (mine.MineStatus == 1)
+            if (mine.MineStatus == MineItem.Mining)
             {
                 return true;
             }

@@ -39,13 +39,12 @@ public class SetupAboutPanel : MonoBehaviour
 
     private void PrivacyClick(GameObject go)
     {
-        // The argument selects the text: 1 for the privacy button here, 0 for the Tk button.
-        UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(1);
+        UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(ContractUI.ShowPrivacy);
     }
 
     private void TkClick(GameObject go)
     {
-        UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(0);
+        UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(ContractUI.ShowContract);
     }
 
     public void Open()

@@ -78,7 +78,7 @@ public class SetupBindPanel : MonoBehaviour
 
     private void BindPhoneClick(GameObject go)
     {
-        UIGF.UIManager.Instance.OpenUiForm<BindPhoneUI>().SetProperties(0, null);
+        UIGF.UIManager.Instance.OpenUiForm<BindPhoneUI>().SetProperties(BindPhoneUI.WayBind, null);
     }
 
     private void BindWxClick(GameObject go)

@@ -329,17 +329,17 @@ public class StartUI : MonoBehaviour
     private void PhoneLoginClick(GameObject go)
     {
         if (!CheckOnReadContract()) return;
-        UIGF.UIManager.Instance.OpenUiForm<BindPhoneUI>().SetProperties(1, LoginCallback);
+        UIGF.UIManager.Instance.OpenUiForm<BindPhoneUI>().SetProperties(BindPhoneUI.WayLogin, LoginCallback);
     }
 
     private void PrivacyClick(GameObject go)
     {
-        UIGF.UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(1);
+        UIGF.UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(ContractUI.ShowPrivacy);
     }
 
     private void ContractClick(GameObject go)
     {
-        UIGF.UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(0);
+        UIGF.UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(ContractUI.ShowContract);
     }
 
 

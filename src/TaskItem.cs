@@ -126,7 +126,7 @@ public class TaskItem : MonoBehaviour
     public void SetData(int status)
     {
         TaskStatu = status;
-        var rate = status == 0 ? 0 : 1;
+        var rate = status == UnArrive ? 0 : 1;
         _slidTaskProgress.value = rate;
         _txtTaskProgress.text = "{0}/{1}".Format(rate, _model.CondValue);
         RefreshView();
