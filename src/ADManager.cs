@@ -75,7 +75,7 @@ public class ADManager : MonoBehaviour
     /// </summary>
     public void RequestVideoAD(VideoScene vs)
     {
-        _videoMuti = 0;
+        _videoRetryCount = 0;
         _curVideo = vs;
         if (nbObj != null)
         {
@@ -106,11 +106,11 @@ public class ADManager : MonoBehaviour
     /// </summary>
     private void RequestVideoAgain(VideoScene vs)
     {
-        if (_videoMuti>3)
+        if (_videoRetryCount>3)
         {
             return;
         }
-        _videoMuti++;
+        _videoRetryCount++;
         _curVideo = vs;
         if (nbObj != null)
         {
@@ -258,5 +258,5 @@ public class ADManager : MonoBehaviour
 
     private Action _splashOverCall;
     private VideoScene _curVideo;
-    private int _videoMuti;
+    private int _videoRetryCount;
 }

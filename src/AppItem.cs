@@ -12,11 +12,11 @@ public class AppItem : MonoBehaviour
 
     private string _name;
     private float _count;
-    private string _hearUrl;
+    private string _headUrl;
     public void Init(string name, double timestamp, float count, string uid, string avatar)
     {
         _name = name;
-        _hearUrl = avatar;
+        _headUrl = avatar;
         _count = count;
         name = MiscUtils.ReduceStringToLength(name, 12);
         _txtNick.text = StringUtils.Format("来自徒弟:{0}", name);

@@ -32,8 +32,8 @@ public class ApplicationController : MonoBehaviour
     public List<AssetReference> LstAssetPathes;
     public AssetReference BundleRootJsonConfig;
 
-    private const int MAX_t = 180;
-    private float _t;
+    private const int OfflineSaveInterval = 180;
+    private float _offlineT;
     private int _resCount = 4;    //4个资源加载完成
 
     public bool IsStartHeart;
@@ -190,11 +190,11 @@ public class ApplicationController : MonoBehaviour
     {
         // The offline timestamp is saved every 180 seconds, so up to 3 minutes of play may be
         // counted as offline.
-        _t += Time.deltaTime;
-        if (_t >= MAX_t)
+        _offlineT += Time.deltaTime;
+        if (_offlineT >= OfflineSaveInterval)
         {
             //每180秒保存一次离线时间
-            _t = 0;
+            _offlineT = 0;
             PlayerDataManager.LastOnlineTimeStamp = DateUtils.GetCurTimeStamp().ToString();
         }
 

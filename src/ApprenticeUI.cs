@@ -37,9 +37,9 @@ public class ApprenticeUI : UIGF.BaseUIForm
     private const string _formatAppCount = "我的徒弟：{0}人";
 
     private int _appCount;
-    private int _totalDivision;
-    private int _yesterdayDivision;
-    private int _todayDivision;
+    private int _totalDividend;
+    private int _yesterdayDividend;
+    private int _todayDividend;
     private string _content;
 
     private List<AppItem> _lstAllItems = new List<AppItem>();
@@ -80,10 +80,10 @@ public class ApprenticeUI : UIGF.BaseUIForm
     {
         UserInfoModel uim = UserInfoModel.Instance;
         _txtBest.text = StringUtils.Format(_formatBest, uim.YestdMaxUserName, uim.YestMaxCount);
-        _txtYesterday.text = StringUtils.Format(_formatYesterday, _yesterdayDivision);
-        _txtTotal.text = StringUtils.Format(_formatTotal, _totalDivision);
+        _txtYesterday.text = StringUtils.Format(_formatYesterday, _yesterdayDividend);
+        _txtTotal.text = StringUtils.Format(_formatTotal, _totalDividend);
         _txtAppCount.text = StringUtils.Format(_formatAppCount, _appCount);
-        _txtToday.text = StringUtils.Format(_formatToday, _todayDivision);
+        _txtToday.text = StringUtils.Format(_formatToday, _todayDividend);
         _objDefault.SetActive(_lstAllItems.Count <= 0);
     }
 
@@ -112,9 +112,9 @@ public class ApprenticeUI : UIGF.BaseUIForm
         if (data != null)
         {
             _appCount = data.TryGetInt("m1m2Count", 0);
-            _totalDivision = data.TryGetInt("allCount", 0);
-            _yesterdayDivision = data.TryGetInt("yesterdayCount", 0);
-            _todayDivision = data.TryGetInt("todayCount", 0);
+            _totalDividend = data.TryGetInt("allCount", 0);
+            _yesterdayDividend = data.TryGetInt("yesterdayCount", 0);
+            _todayDividend = data.TryGetInt("todayCount", 0);
             UserInfoModel.Instance.ShareTips = data.TryGetString("content", string.Empty);
             foreach (JsonData jd in data["lists"])
             {
@@ -186,7 +186,7 @@ public class ApprenticeUI : UIGF.BaseUIForm
         }
         else
         {
-            SortListToTal();
+            SortListTotal();
         }
     }
 
@@ -211,7 +211,7 @@ public class ApprenticeUI : UIGF.BaseUIForm
 
 
 
-    void SortListToTal()
+    void SortListTotal()
     {
         _pageNum = 1;
         _curSelLevel = 2;

@@ -15,13 +15,13 @@ public class CashRecordItem : MonoBehaviour
     public const int StatusReview = 1; //审核中
     public const int StatusComplete = 2; //审核成功
     public const int StatusRefuse = 3; //审核失败
-    private RecordModel _mode = null;
+    private RecordModel _model = null;
     #endregion
 
     #region Init
     public void Init(RecordModel model)
     {
-        _mode = model;
+        _model = model;
 
         RefreshView();
     }
@@ -30,28 +30,28 @@ public class CashRecordItem : MonoBehaviour
     #region UI
     private void RefreshView()
     {
-        _txtCash.text = StringUtils.Format("￥{0}", _mode.Cash);
+        _txtCash.text = StringUtils.Format("￥{0}", _model.Cash);
         // Shows as "channel:account".
-        _txtAccount.text = StringUtils.Format("{0}:{1}", _mode.Channel, _mode.Account);
+        _txtAccount.text = StringUtils.Format("{0}:{1}", _model.Channel, _model.Account);
 
         // Any other status value leaves the status text and colour unchanged.
-        if (_mode.Status == StatusReview)
+        if (_model.Status == StatusReview)
         {
             _txtStatus.text = "审核中";
             _txtStatus.color = Color.green;
         }
-        else if (_mode.Status == StatusComplete)
+        else if (_model.Status == StatusComplete)
         {
             _txtStatus.text = "已提现";
             _txtStatus.color = Color.black;
         }
-        else if (_mode.Status == StatusRefuse)
+        else if (_model.Status == StatusRefuse)
         {
             _txtStatus.text = "已拒绝";
             _txtStatus.color = Color.red;
         }
 
-        _txtDate.text = _mode.Date;
+        _txtDate.text = _model.Date;
     }
     #endregion
 }

@@ -15,7 +15,7 @@ public class ConstantUtils
     public const string FreeCoinTip = "已获得免费金币";
 
     //! 配置缓存文件夹，用于下载buildbundle
-    static public readonly string TemproryCacheTexturePath = Path.Combine(Application.persistentDataPath, "CachedTexture");
+    static public readonly string TemporaryCacheTexturePath = Path.Combine(Application.persistentDataPath, "CachedTexture");
 
     //! 资源配置表路径及文件
     static public readonly string BundleInfoConfigPathName = Path.Combine(Application.dataPath, "BundleResources\\BundleConfig\\Bundle.json");

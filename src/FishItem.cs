@@ -81,7 +81,7 @@ public class FishItem:MonoBehaviour
         _imgFishNormal.sprite = AssetManager.Instance.GetFishByName(StringUtils.Format("yu{0}_a", level));
     }
 
-    public void SetRunStatu(bool isStart)
+    public void SetRunStatus(bool isStart)
     {
         IsRuning = isStart;
         // Half transparent while running, fully opaque again when stopped.

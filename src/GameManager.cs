@@ -24,7 +24,7 @@ public class GameManager : MonoBehaviour
     [SerializeField]
     private ParticleSystem _coinRainEffect;//金币雨特效
     private Coroutine _coinEffectCoro;
-    private Coroutine _poseEffectCoro;
+    private Coroutine _composeEffectCoro;
 
     Dictionary<int, FishModel> DictFishData = new Dictionary<int, FishModel>();
 
@@ -249,11 +249,11 @@ public class GameManager : MonoBehaviour
             // Clearing the handles lets both effects start again.
             _coinEffectCoro = null;
         }
-        if (_poseEffectCoro != null)
+        if (_composeEffectCoro != null)
         {
-            StopCoroutine(_poseEffectCoro);
+            StopCoroutine(_composeEffectCoro);
             _composeEffect.gameObject.SetActive(false);
-            _poseEffectCoro = null;
+            _composeEffectCoro = null;
         }
     }
     /// <summary>
@@ -282,11 +282,11 @@ public class GameManager : MonoBehaviour
             pos.z = 0;
             _composeEffect.transform.position = pos;
             // A merge while the effect plays restarts it.
-            if (_poseEffectCoro != null)
+            if (_composeEffectCoro != null)
             {
-                StopCoroutine(_poseEffectCoro);
+                StopCoroutine(_composeEffectCoro);
             }
-            _poseEffectCoro = StartCoroutine(Effect_Compose());
+            _composeEffectCoro = StartCoroutine(Effect_Compose());
         }
     }
 
@@ -315,7 +315,7 @@ public class GameManager : MonoBehaviour
         _composeEffect.Play();
         yield return WaitforUtils.WaitForSeconds(0.5f);
         _composeEffect.gameObject.SetActive(false);
-        _poseEffectCoro = null;
+        _composeEffectCoro = null;
     }
 
     #endregion

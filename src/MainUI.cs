@@ -479,7 +479,7 @@ public class MainUI : BaseUIForm
                 // spot.
                 yield return WaitforUtils.WaitForSeconds(.5f);
                 UpdateArrow(true);
-                _lstAllItems[i].SetRunStatu(true);
+                _lstAllItems[i].SetRunStatus(true);
                 FishItem fi = Instantiate(_prefMainItem, _pathPanel);
                 fi.transform.localPosition = _startPos;
                 FishModel fm = GameManager.Instance.GetFishModelById(_lstAllItems[i].Level);
@@ -552,7 +552,7 @@ public class MainUI : BaseUIForm
     public void SetImmediateBuyInfo(string coin)
     {
         int curMaxLevel = GameManager.Instance.GetCoinMaxBuyLevel();
-        FishModel cuurentMaxLevelFish = GameManager.Instance.GetFishModelById(curMaxLevel);
+        FishModel currentMaxLevelFish = GameManager.Instance.GetFishModelById(curMaxLevel);
         double baseFishPrice = GameManager.Instance.GetFishModelById(curMaxLevel).price;
         int historyBuyCount = 0;
         if (UserInfoModel.Instance.HistoryBuyCount.ContainsKey(curMaxLevel))
@@ -567,7 +567,7 @@ public class MainUI : BaseUIForm
         double currentPrice = baseFishPrice;
         if (historyBuyCount > 0)
         {
-            currentPrice *= System.Math.Pow(cuurentMaxLevelFish.priceIncrease, historyBuyCount);
+            currentPrice *= System.Math.Pow(currentMaxLevelFish.priceIncrease, historyBuyCount);
         }
         currentPrice = System.Math.Floor(currentPrice);
         string priceStr = MiscUtils.GetDataUnit(currentPrice);
@@ -648,10 +648,10 @@ public class MainUI : BaseUIForm
     }
 
     /// <summary>
-    /// Shared callback for the shop buy and free-add requests. lv carries "level#slot" and pe the
-    /// price as a string, both as built by BuyOneFish and BuyFishFree.
+    /// Shared callback for the shop buy and free-add requests. levelAndSlot carries "level#slot"
+    /// and priceText the price as a string, both as built by BuyOneFish and BuyFishFree.
     /// </summary>
-    void BuyFishCallback_shop(UnityWebRequest uwr, string lv, string pe)
+    void BuyFishCallback_shop(UnityWebRequest uwr, string levelAndSlot, string priceText)
     {
         bool isSucess = false;
         int newFishId = 0;
@@ -671,9 +671,9 @@ public class MainUI : BaseUIForm
         }
         if (isSucess)
         {
-            string[] tmpArr = lv.Split('#');
+            string[] tmpArr = levelAndSlot.Split('#');
             int curLv = int.Parse(tmpArr[0]);
-            double pr = double.Parse(pe);
+            double pr = double.Parse(priceText);
             int emptyP = int.Parse(tmpArr[1]);
             _lstAllItems[emptyP].SetLevel(curLv);
             FishModel fm = GameManager.Instance.GetFishModelById(curLv);
@@ -713,7 +713,7 @@ public class MainUI : BaseUIForm
         }
         else
         {
-            int emptyP = int.Parse(lv.Split('#')[1]);
+            int emptyP = int.Parse(levelAndSlot.Split('#')[1]);
             _lstAllItems[emptyP].SetLevel(0);
         }
         SetImmediateBuyInfo("");
@@ -856,11 +856,11 @@ public class MainUI : BaseUIForm
     }
 
     /// <summary>
-    /// a is the "level#slot" string; only the slot part is used to clear the slot.
+    /// levelAndSlot is the "level#slot" string; only the slot part is used to clear the slot.
     /// </summary>
-    void BuyFishShopFail(UnityWebRequest uwr, string a, string b)
+    void BuyFishShopFail(UnityWebRequest uwr, string levelAndSlot, string priceText)
     {
-        int emptyP = int.Parse(a.Split('#')[1]);
+        int emptyP = int.Parse(levelAndSlot.Split('#')[1]);
         _lstAllItems[emptyP].SetLevel(0);
     }
     #endregion
@@ -1225,10 +1225,10 @@ public class MainUI : BaseUIForm
                         else
                         {
                             _lstAllItems[selPos].transform.position = _tmpItem.transform.position;
-                            int prevFreshPos = GetCurFishPosKey(_selIndex);
+                            int prevFishPos = GetCurFishPosKey(_selIndex);
                             int preFishIndex = _dictPos2FishIndex[tmpPos];
                             _dictPos2FishIndex[tmpPos] = _selIndex;
-                            _dictPos2FishIndex[prevFreshPos] = preFishIndex;
+                            _dictPos2FishIndex[prevFishPos] = preFishIndex;
                             RecordFishPos();
                         }
                     }
@@ -1237,10 +1237,10 @@ public class MainUI : BaseUIForm
                         // Dropped back on its own slot: snaps to the ghost position, and the
                         // mapping swap leaves it unchanged.
                         _lstAllItems[_selIndex].transform.position = _tmpItem.transform.position;
-                        int prevFreshPos = GetCurFishPosKey(_selIndex);
+                        int prevFishPos = GetCurFishPosKey(_selIndex);
                         int preFishIndex = _dictPos2FishIndex[tmpPos];
                         _dictPos2FishIndex[tmpPos] = _selIndex;
-                        _dictPos2FishIndex[prevFreshPos] = preFishIndex;
+                        _dictPos2FishIndex[prevFishPos] = preFishIndex;
                     }
                 }
                 else
@@ -1331,11 +1331,11 @@ public class MainUI : BaseUIForm
                 _lstAllItems[id1].UpgradeLevel(newFishId);
                 _lstAllItems[id2].Clear();
                 _lstAllItems[id2].transform.position = _tmpItem.transform.position;
-                int prevFreshPos = GetCurFishPosKey(id1);
+                int prevFishPos = GetCurFishPosKey(id1);
                 int curFishPos = GetCurFishPosKey(id2);
                 // The merged fish (id1) takes the dropped-on slot and the cleared item (id2) takes
                 // the slot the drag started from.
-                _dictPos2FishIndex[prevFreshPos] = id2;
+                _dictPos2FishIndex[prevFishPos] = id2;
                 _dictPos2FishIndex[curFishPos] = id1;
                 _combineLimit = false;
                 RecordFishPos();
@@ -1418,15 +1418,15 @@ public class MainUI : BaseUIForm
 
     private int GetArrowCount()
     {
-        int _tmpC = 0;
+        int freeCount = 0;
         foreach (var arrow in _lstArrows)
         {
             if (!arrow.isInPlace)
             {
-                _tmpC++;
+                freeCount++;
             }
         }
-        return _tmpC;
+        return freeCount;
     }
 
     private int GetCurFishPosKey(int fishIdx)
@@ -1487,7 +1487,7 @@ public class MainUI : BaseUIForm
         {
             Destroy(fi.gameObject);
             _dictRuningFish.Remove(index);
-            _lstAllItems[index].SetRunStatu(false);
+            _lstAllItems[index].SetRunStatus(false);
             UpdateArrow(false);
             UpdateUserInterval();
         };
@@ -1547,7 +1547,7 @@ public class MainUI : BaseUIForm
         }
     }
 
-    void FishRunCallback(UnityWebRequest uwr, int idnex)
+    void FishRunCallback(UnityWebRequest uwr, int index)
     {
         try
         {
@@ -1559,19 +1559,19 @@ public class MainUI : BaseUIForm
                 // confirmed.
                 if (UpdateArrow(true))
                 {
-                    _lstAllItems[idnex].SetRunStatu(true);
+                    _lstAllItems[index].SetRunStatus(true);
                     FishItem fi = Instantiate(_prefMainItem, _pathPanel);
                     fi.transform.localPosition = _startPos;
-                    FishModel fm = GameManager.Instance.GetFishModelById(_lstAllItems[idnex].Level);
+                    FishModel fm = GameManager.Instance.GetFishModelById(_lstAllItems[index].Level);
                     fi.SetData(fm, FishItemType.Run);
-                    _dictRuningFish.Add(idnex, fi);
+                    _dictRuningFish.Add(index, fi);
                     int scaleRun = UserInfoModel.Instance.SpeedUpTime > 0 ? 2 : 1;
                     fi.IsOnSpeedup = scaleRun == 2;
                     var cr = fi.transform.DOLocalPath(_lstPath, fm.intervalSec / scaleRun, PathType.CatmullRom).SetOptions(true)
                         .SetLookAt(0.01f).SetEase(Ease.Linear).SetLoops(-1);
                     cr.onWaypointChange = delegate (int p)
                     {
-                        ItemOnTerminal(p, idnex);
+                        ItemOnTerminal(p, index);
                     };
                     if (_teaching != null)
                     {
@@ -1596,8 +1596,8 @@ public class MainUI : BaseUIForm
     {
         _isStopSpeed = false;
         long targetTime = UserInfoModel.Instance.SpeedUpTime;
-        long now = targetTime - DateUtils.GetTimeStampByDateTime(System.DateTime.Now);
-        if (now <= 0)
+        long restSeconds = targetTime - DateUtils.GetTimeStampByDateTime(System.DateTime.Now);
+        if (restSeconds <= 0)
         {
             _speedBtnDo.SetActive(false);
         }
@@ -1607,9 +1607,9 @@ public class MainUI : BaseUIForm
         }
         do
         {
-            _txtTime.text = StringUtils.Format("{0}s", now);
+            _txtTime.text = StringUtils.Format("{0}s", restSeconds);
             yield return WaitforUtils.WaitForSeconds(1);
-        } while (--now > 0);
+        } while (--restSeconds > 0);
         yield return WaitforUtils.WaitFrame;
         _isStopSpeed = true;
         UserInfoModel.Instance.SpeedUpTime = 0;

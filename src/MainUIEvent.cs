@@ -86,12 +86,12 @@ public class MainUIEvent : MonoBehaviour
         Debug.Log(" eventRestCount "+ eventRestCount);
         if (eventRestCount>0)
         {
-            int fmp = PlayerDataManager.UnClearEventCount;
+            int unclearedCount = PlayerDataManager.UnClearEventCount;
             PlayerDataManager.UnClearEventCount = 0;
             string lastDate = PlayerDataManager.LastOnlineTimeStamp;
             long now = DateUtils.GetCurTimeStamp();
             long num = (now - Convert.ToInt64(lastDate)) / _eventInterval;
-            num += fmp;
+            num += unclearedCount;
             if (num > 2)
             {
                 num = 2;

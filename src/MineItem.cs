@@ -85,8 +85,8 @@ public class MineItem : MonoBehaviour
         }
         else
         {
-            int leftTime = (int)(DateUtils.GetCurTimeStamp() - beginTime);
-            if (timeInv > leftTime)
+            int elapsedTime = (int)(DateUtils.GetCurTimeStamp() - beginTime);
+            if (timeInv > elapsedTime)
             {
                 MineStatus = Mining;
             }

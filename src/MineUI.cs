@@ -232,9 +232,9 @@ public class MineUI : BaseUIForm
                 _imgTinyMine.transform.localPosition = pos;
                 // The fish faces its direction of travel: scale x is -1 when moving right of the
                 // last position, 1 when moving left.
-                float filp = pos.x >= preX ? 1 : -1;
+                float flip = pos.x >= preX ? 1 : -1;
                 preX = pos.x;
-                _traFish.DOScaleX(filp * -1, 0.3f);
+                _traFish.DOScaleX(flip * -1, 0.3f);
                 _traFish.DOLocalMove(pos, UnityEngine.Random.Range(2f, 5f))
                     .SetDelay(0.4f)
                     .onComplete = () =>

@@ -148,7 +148,7 @@ namespace Utils
 
         #region 下载
         /// <summary>
-        /// 下载图片转为 Sprite；给了 cacheFileName 时存到 ConstantUtils.TemproryCacheTexturePath + cacheFileName，
+        /// 下载图片转为 Sprite；给了 cacheFileName 时存到 ConstantUtils.TemporaryCacheTexturePath + cacheFileName，
         /// 与 ShareUI 读取缓存的路径一致。失败时不回调。
         /// </summary>
         public static IEnumerator DownloadImage(string url, Action<Sprite> callback, string cacheFileName = null)
@@ -170,7 +170,7 @@ namespace Utils
                 }
                 if (!string.IsNullOrEmpty(cacheFileName))
                 {
-                    MiscUtils.CreateBytesFile(ConstantUtils.TemproryCacheTexturePath + cacheFileName, bytes);
+                    MiscUtils.CreateBytesFile(ConstantUtils.TemporaryCacheTexturePath + cacheFileName, bytes);
                 }
                 callback?.Invoke(MiscUtils.TextureToSprite(texture));
             }

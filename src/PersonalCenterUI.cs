@@ -81,10 +81,10 @@ public class PersonalCenterUI : BaseUIForm
         InitPersonInfo();
         InitDiamondsInfo();
         InitAppPop();
-        LoginCallback();
+        RequestUserInfo();
     }
 
-    private void LoginCallback()
+    private void RequestUserInfo()
     {
 
         Dictionary<string, string> dic = new Dictionary<string, string>

@@ -99,11 +99,11 @@ public class PlayerDataManager : MonoBehaviour
         set { PlayerPrefs.SetString(NickKey, value); }
     }
 
-    private const string AvtarKey = "avtar";
-    public static string Avtar
+    private const string AvatarKey = "avtar";
+    public static string Avatar
     {
-        get { return PlayerPrefs.GetString(AvtarKey, string.Empty); }
-        set { PlayerPrefs.SetString(AvtarKey, value); }
+        get { return PlayerPrefs.GetString(AvatarKey, string.Empty); }
+        set { PlayerPrefs.SetString(AvatarKey, value); }
     }
 
     private const string LoginSuccessKey = "loginSuccess";

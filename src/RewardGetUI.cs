@@ -387,7 +387,7 @@ public class RewardGetUI : BaseUIForm
     /// the width and height slots hold the right edge and the distance from the top to the bottom
     /// edge, not sizes.
     /// </summary>
-    public Rect CalcuAdViewRect(RectTransform a)
+    public Rect CalcuAdViewRect(RectTransform rt)
     {
         Camera uiCamera = Camera.main;
 
@@ -395,8 +395,8 @@ public class RewardGetUI : BaseUIForm
 
         // Corners are built from the local center, so this assumes a centered pivot inside the
         // parent of _traAd.
-        Vector2 p1 = new Vector2(a.localPosition.x - (a.rect.width / 2), a.localPosition.y - a.rect.height * 0.5f);
-        Vector2 p2 = new Vector2(a.localPosition.x + (a.rect.width / 2), a.localPosition.y + (a.rect.height / 2));
+        Vector2 p1 = new Vector2(rt.localPosition.x - (rt.rect.width / 2), rt.localPosition.y - rt.rect.height * 0.5f);
+        Vector2 p2 = new Vector2(rt.localPosition.x + (rt.rect.width / 2), rt.localPosition.y + (rt.rect.height / 2));
 
         p1 = uiCamera.WorldToScreenPoint(localToWorldMatrix.MultiplyPoint(p1));
         p2 = uiCamera.WorldToScreenPoint(localToWorldMatrix.MultiplyPoint(p2));

@@ -125,13 +125,13 @@ public class ShareManager : MonoBehaviour
     {
         try
         {
-            var wecahtErrorCode = (WechatErrorCode)Enum.Parse(typeof(WechatErrorCode), errCode);
+            var wechatErrorCode = (WechatErrorCode)Enum.Parse(typeof(WechatErrorCode), errCode);
             // Zero is taken as success. SharePost still runs when no handler is registered.
-            if (wecahtErrorCode == 0)
+            if (wechatErrorCode == 0)
             {
                 if (shareWechatCallback != null)
                 {
-                    shareWechatCallback(wecahtErrorCode);
+                    shareWechatCallback(wechatErrorCode);
                     shareWechatCallback = null;
                 }
                 SharePost(SharePlatform.Wechat);

@@ -86,11 +86,11 @@ public class ShareUI : BaseUIForm
         _len = UserInfoModel.Instance.LstShareImage.Count;
     }
 
-    void ChangeShareImage(int id)
+    void ChangeShareImage(int step)
     {
         // Wraps around the list and assumes steps of -1 or +1. With _len 3, stepping -1 from 0
         // gives 2, and stepping +1 from 2 gives 0.
-        _curId += id;
+        _curId += step;
         if (_curId < 0)
         {
             _curId = _len - 1;
@@ -109,7 +109,7 @@ public class ShareUI : BaseUIForm
         // The cache file is named by the MD5 of the URL, so the same URL always maps to the same
         // local png.
         string key = Utils.FileUtils.GetMd5Hash(url);
-        string localUrl = StringUtils.Format("{0}{1}{2}", ConstantUtils.TemproryCacheTexturePath, key, ".png");
+        string localUrl = StringUtils.Format("{0}{1}{2}", ConstantUtils.TemporaryCacheTexturePath, key, ".png");
         string fileName = StringUtils.Format("{0}{1}", key, ".png");
 
         if (File.Exists(localUrl))
@@ -164,7 +164,7 @@ public class ShareUI : BaseUIForm
         _curId = 0;
         string url = UserInfoModel.Instance.LstShareImage[0];
         string key = Utils.FileUtils.GetMd5Hash(url);
-        string localUrl = StringUtils.Format("{0}{1}{2}", ConstantUtils.TemproryCacheTexturePath, key, ".png");
+        string localUrl = StringUtils.Format("{0}{1}{2}", ConstantUtils.TemporaryCacheTexturePath, key, ".png");
         string fileName = StringUtils.Format("{0}{1}", key, ".png");
 
         if (File.Exists(localUrl))
@@ -254,16 +254,16 @@ public class ShareUI : BaseUIForm
     /// <summary>
     /// 计算一个UGUI 在屏幕的的位置
     /// </summary>
-    /// <param name="a"></param>
+    /// <param name="rt"></param>
     /// <returns></returns>
-    public Rect CalcuAdViewRect(RectTransform a)
+    public Rect CalcuAdViewRect(RectTransform rt)
     {
         //第一步、获取视frame 在屏幕上的最小点和最大点
         //获取到frame  左下点 localPosition.x - frame.rect.width/2   localPosition.y - frame.rect.height*0.5f,再套用矩阵转换成世界坐标
-        Vector2 frame_min = new Vector2(a.localPosition.x - a.rect.width / 2, a.localPosition.y - a.rect.height * 0.5f);
+        Vector2 frame_min = new Vector2(rt.localPosition.x - rt.rect.width / 2, rt.localPosition.y - rt.rect.height * 0.5f);
 
         //获取到frame  右上点 localPosition.x + frame.rect.width/2,localPosition.y + frame.rect.height/2，再套用矩阵转换成世界坐标
-        Vector2 frame_max = new Vector2(a.localPosition.x + a.rect.width / 2, a.localPosition.y + a.rect.height / 2);
+        Vector2 frame_max = new Vector2(rt.localPosition.x + rt.rect.width / 2, rt.localPosition.y + rt.rect.height / 2);
 
         //把坐标转换成世界坐标,用世界坐标转化为屏幕坐标
         frame_min = _mainCamera.WorldToScreenPoint(_matrix.MultiplyPoint(frame_min));

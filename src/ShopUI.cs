@@ -23,7 +23,7 @@ public class ShopUI : BaseUIForm
     List<ShopUIItem> _lstShopItems = new List<ShopUIItem>();
     MainUI _mainUI;
 
-    float _halfHeight = 0;
+    float _scrollRange = 0;
 
     public void BindListener()
     {
@@ -79,7 +79,7 @@ public class ShopUI : BaseUIForm
 
         // A provisional value. GetHeight replaces it one frame later, once the viewport size is
         // settled.
-        _halfHeight = _traItemPanel.rect.height;
+        _scrollRange = _traItemPanel.rect.height;
     }
 
     public override void Open()
@@ -103,7 +103,7 @@ public class ShopUI : BaseUIForm
         yield return WaitforUtils.WaitFrame;
         // This is the scroll range, meaning content height minus viewport height. It is the value
         // the boat fade divides by.
-        _halfHeight = _traItemPanel.rect.height - _traViewPort.rect.height;
+        _scrollRange = _traItemPanel.rect.height - _traViewPort.rect.height;
     }
 
     int t = 0;
@@ -113,11 +113,11 @@ public class ShopUI : BaseUIForm
         // Evaluates only every second frame to cut per-frame work.
         if (t >= 2)
         {
-            if (_traItemPanel.localPosition.y / _halfHeight >= 0.9)
+            if (_traItemPanel.localPosition.y / _scrollRange >= 0.9)
             {
                 // Fades the boat in over the last 10% of scroll. A ratio of 0.9 gives 0, 0.95
                 // gives 0.5 and 1.0 gives 1.
-                _cgBoat.alpha = (0.1f - (1 - _traItemPanel.localPosition.y / _halfHeight)) * 10;
+                _cgBoat.alpha = (0.1f - (1 - _traItemPanel.localPosition.y / _scrollRange)) * 10;
             }
             else if (_cgBoat.alpha != 0)
             {

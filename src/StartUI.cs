@@ -54,7 +54,7 @@ public class StartUI : MonoBehaviour
 
     private void BindListener()
     {
-        UGUIEventListener.Get(_btnLoginGuest).onClick = GustLoginClick;
+        UGUIEventListener.Get(_btnLoginGuest).onClick = GuestLoginClick;
         UGUIEventListener.Get(_btnLoginPhone).onClick = PhoneLoginClick;
         UGUIEventListener.Get(_btnPrivacy).onClick = PrivacyClick;
         UGUIEventListener.Get(_btnContract).onClick = ContractClick;
@@ -257,7 +257,7 @@ public class StartUI : MonoBehaviour
         }
     }
 
-    private void GustLoginClick(GameObject go)
+    private void GuestLoginClick(GameObject go)
     {
         // Every login path except restore-from-saved-id requires the agreement toggle to be on.
         if (!CheckOnReadContract()) return;
@@ -399,10 +399,10 @@ public class StartUI : MonoBehaviour
 
         // This object is destroyed only after that reply, so the start screen lives until then.
         Utils.NetworkUtils.SendHttpPostRequest("https://fish-api.example/api/pupil/pop",
-            Utils.NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId), ApprienceInfoCallback, true);
+            Utils.NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId), ApprenticeInfoCallback, true);
     }
 
-    private void ApprienceInfoCallback(UnityWebRequest uwr)
+    private void ApprenticeInfoCallback(UnityWebRequest uwr)
     {
         UserInfoModel info = UserInfoModel.Instance;
         string ret = uwr.downloadHandler.text;

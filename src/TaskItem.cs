@@ -13,7 +13,7 @@ using UnityEngine.UI;
 public class TaskItem : MonoBehaviour
 {
     /// <summary>
-    /// TaskStatu values: 0 not reached, 1 claimable, 2 claimed.
+    /// TaskStatus values: 0 not reached, 1 claimable, 2 claimed.
     /// </summary>
     public const int UnArrive = 0;
     public const int Arrived = 1;
@@ -43,7 +43,7 @@ public class TaskItem : MonoBehaviour
     [SerializeField] private Text _txtArrived;
     [SerializeField] private Text _txtGetted;
 
-    public int TaskStatu;
+    public int TaskStatus;
 
     private TaskUI _ui;
     public int _id;
@@ -98,11 +98,11 @@ public class TaskItem : MonoBehaviour
 
     private void RefreshView()
     {
-        _txtUnArrive.gameObject.SetActive(TaskStatu == UnArrive);
-        _txtArrived.gameObject.SetActive(TaskStatu == Arrived);
-        _txtGetted.gameObject.SetActive(TaskStatu == Getted);
-        _objReceived.gameObject.SetActive(TaskStatu == Getted);
-        _objGet.gameObject.SetActive(TaskStatu == Arrived);
+        _txtUnArrive.gameObject.SetActive(TaskStatus == UnArrive);
+        _txtArrived.gameObject.SetActive(TaskStatus == Arrived);
+        _txtGetted.gameObject.SetActive(TaskStatus == Getted);
+        _objReceived.gameObject.SetActive(TaskStatus == Getted);
+        _objGet.gameObject.SetActive(TaskStatus == Arrived);
         // Coins use the unit formatter; other rewards show the raw number.
         _txtTaskReward.text = _model.RewardType == RewardCoin
             ? MiscUtils.GetDataUnit(_model.RewardCount)
@@ -111,7 +111,7 @@ public class TaskItem : MonoBehaviour
 
     public void SetData(bool isDouble, int number, int status)
     {
-        TaskStatu = status;
+        TaskStatus = status;
         _slidTaskProgress.value = number;
         // The text is clamped to the target (7 of 5 shows "5/5"); the slider clamps itself to
         // maxValue.
@@ -125,7 +125,7 @@ public class TaskItem : MonoBehaviour
     /// </summary>
     public void SetData(int status)
     {
-        TaskStatu = status;
+        TaskStatus = status;
         var rate = status == UnArrive ? 0 : 1;
         _slidTaskProgress.value = rate;
         _txtTaskProgress.text = "{0}/{1}".Format(rate, _model.CondValue);
@@ -137,7 +137,7 @@ public class TaskItem : MonoBehaviour
     {
         // Clicks only act while claimable; the status becomes Getted only after the server
         // confirms.
-        if (TaskStatu == Arrived)
+        if (TaskStatus == Arrived)
         {
             TaskReceiveRequest();
         }
@@ -162,7 +162,7 @@ public class TaskItem : MonoBehaviour
             if (Utils.NetworkUtils.ValidateResponse(ref d))
             {
                 // The reward is added locally from the model's amount, not from the response.
-                TaskStatu = Getted;
+                TaskStatus = Getted;
                 if (_model.RewardType == RewardCoin)
                 {
                     var ui = UIGF.UIManager.Instance.OpenUiForm<RewardGetUI>();

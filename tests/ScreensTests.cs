@@ -165,13 +165,13 @@ namespace Tests
             Game.Tap("_taskBtn");
             var task = Game.Form<TaskUI>();
             var login = Items<TaskItem>(task).First(t => t._id == 1);
-            Assert.True(Game.WaitUntil(() => login.TaskStatu == TaskItem.Arrived), "login task reached");
+            Assert.True(Game.WaitUntil(() => login.TaskStatus == TaskItem.Arrived), "login task reached");
             Assert.Equal("1/1", Label(login, "_txtTaskProgress"));
             int diamonds = UserInfoModel.Instance.CurDiamonds;
 
             Tap(Child(login, "_btnOperate"));
             AssertDiamondsShown(diamonds + 100);
-            Assert.Equal(TaskItem.Getted, login.TaskStatu);
+            Assert.Equal(TaskItem.Getted, login.TaskStatus);
             TapDouble();
             AssertDiamondsShown(diamonds + 200);
             Tap(Child(login, "_btnOperate"));

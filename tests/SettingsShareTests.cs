@@ -180,7 +180,7 @@ namespace Tests
 
         static Texture2D Tex(Image image) => image.sprite.texture;
 
-        static string CachePath(int i) => ConstantUtils.TemproryCacheTexturePath + Utils.FileUtils.GetMd5Hash(UserInfoModel.Instance.LstShareImage[i]) + ".png";
+        static string CachePath(int i) => ConstantUtils.TemporaryCacheTexturePath + Utils.FileUtils.GetMd5Hash(UserInfoModel.Instance.LstShareImage[i]) + ".png";
 
         /// <summary>The QR code drawn on the image, read back.</summary>
         static string ReadQr(Image image)

@@ -396,7 +396,7 @@ internal sealed partial class Api
         };
     }
 
-    /// <summary>StartUI.ApprienceInfoCallback: yesterday's dividend and the day's best earner.</summary>
+    /// <summary>StartUI.ApprenticeInfoCallback: yesterday's dividend and the day's best earner.</summary>
     private JsonNode DisciplesPop()
     {
         User u = U();
