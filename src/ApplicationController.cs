@@ -207,7 +207,7 @@ public class ApplicationController : MonoBehaviour
             if (IsStartHeart)
             {
                 coinDict["uid"] = UserInfoModel.Instance.UserId;
-                NetworkUtils.SendHttpPostRequest(NetworkUtils.Heart, NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId + ""));
+                NetworkUtils.SendHttpPostRequest(NetworkUtils.Heart, NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId));
             }
         }
 

@@ -127,10 +127,8 @@ public class CashAlipayPanel : MonoBehaviour
 
             // Stored locally so later withdrawals in CashUI skip this panel and post the request
             // directly.
-            string account = _ifAccount.text;
-            string name = _ifName.text;
-            UserInfoModel.Instance.AliAccount = account;
-            UserInfoModel.Instance.AliNickName = name;
+            UserInfoModel.Instance.AliAccount = _ifAccount.text;
+            UserInfoModel.Instance.AliNickName = _ifName.text;
         }
         else
         {

@@ -119,8 +119,7 @@ public class CertUI : UIGF.BaseUIForm
         InitPersonInfo();
         // The QR code is built once in Init, so a later change to InviteUrl will not show until
         // the form is initialised again.
-        var newSprite= MiscUtils.TextureToSprite(MiscUtils.EncodeString2QRCode(UserInfoModel.Instance.InviteUrl, QRCodeWidth, QRCodeHeight));
-        _imgQrCode.sprite = newSprite;
+        _imgQrCode.sprite = MiscUtils.TextureToSprite(MiscUtils.EncodeString2QRCode(UserInfoModel.Instance.InviteUrl, QRCodeWidth, QRCodeHeight));
     }
 
     public override void Open()

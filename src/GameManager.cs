@@ -160,7 +160,7 @@ public class GameManager : MonoBehaviour
             int fishLv = item.TryGetInt("FishLv");
             if (userMaxFishLevel <= fishLv)
             {
-                UserLevelModel model = new UserLevelModel
+                return new UserLevelModel
                 {
                     Level = item.TryGetInt("Lv"),
                     FishLv = item.TryGetInt("FishLv"),
@@ -168,13 +168,12 @@ public class GameManager : MonoBehaviour
                     Coin = item.TryGetDouble("Gold"),
                     PoolName = item.TryGetString("Name"),
                 };
-                return model;
             }
         }
         // A player beyond every rank gets the last row. An empty config leaves no row to read
         // here.
         JsonData lastItem = dicts[dicts.Count - 1];
-        UserLevelModel result = new UserLevelModel
+        return new UserLevelModel
         {
             Level = lastItem.TryGetInt("Lv"),
             FishLv = lastItem.TryGetInt("FishLv"),
@@ -182,7 +181,6 @@ public class GameManager : MonoBehaviour
             Coin = lastItem.TryGetDouble("Gold"),
             PoolName = lastItem.TryGetString("Name"),
         };
-        return result;
     }
 
     /// <summary>

@@ -328,8 +328,6 @@ public class MainUI : BaseUIForm
     #region 鱼初始化
     public void UIAdapt()
     {
-        float cs_x = ApplicationController.CanvasScaleX;
-        float cs_y = ApplicationController.CanvasScaleY;
         // Buy-button position in _itemPanel space; it is the start point of the flight animation
         // for a newly bought fish.
         _buyBtnPos = _itemPanel.InverseTransformPoint(_imdBuyBtn.transform.position);
@@ -570,8 +568,7 @@ public class MainUI : BaseUIForm
             currentPrice *= System.Math.Pow(currentMaxLevelFish.priceIncrease, historyBuyCount);
         }
         currentPrice = System.Math.Floor(currentPrice);
-        string priceStr = MiscUtils.GetDataUnit(currentPrice);
-        _txtPrice.text = priceStr;
+        _txtPrice.text = MiscUtils.GetDataUnit(currentPrice);
         _txtLevel.text = curMaxLevel.ToString();
         _imBuyLevel = curMaxLevel;
         _imBuyPrice = currentPrice;
@@ -948,9 +945,7 @@ public class MainUI : BaseUIForm
     private void RecordFishPos()
     {
         StringBuilder poss = new StringBuilder();
-        int itemCount = _lstAllItems.Count;
-        var b = _dictPos2FishIndex.Values;
-        foreach (int k in b)
+        foreach (int k in _dictPos2FishIndex.Values)
         {
             poss.Append(_lstAllItems[k].Level);
             poss.Append("#");
@@ -998,7 +993,6 @@ public class MainUI : BaseUIForm
 
     private void HonorClick(GameObject go)
     {
-        Dictionary<string, string> requestDic = new Dictionary<string, string>();
         NetworkUtils.SendHttpPostRequest("https://game-server.example/api/wish/reward", NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId), RequestHonorCall);
     }
 
@@ -1089,7 +1083,6 @@ public class MainUI : BaseUIForm
     /// </summary>
     public void ItemOnDown(GameObject go, PointerEventData eventData, int selIndex)
     {
-        int emptyPos = FindEmptyPos();
         if (_teaching != null && _teaching.IsInStepB() && selIndex != 1)
         {
             return;
@@ -1431,12 +1424,11 @@ public class MainUI : BaseUIForm
 
     private int GetCurFishPosKey(int fishIdx)
     {
-        var k = _dictPos2FishIndex.Keys;
-        foreach (int val in k)
+        foreach (int key in _dictPos2FishIndex.Keys)
         {
-            if (_dictPos2FishIndex[val] == fishIdx)
+            if (_dictPos2FishIndex[key] == fishIdx)
             {
-                return val;
+                return key;
             }
         }
         return -1;
@@ -1444,8 +1436,7 @@ public class MainUI : BaseUIForm
 
     void LogPosIndex()
     {
-        var kl = _dictPos2FishIndex.Keys;
-        foreach (var key in kl)
+        foreach (var key in _dictPos2FishIndex.Keys)
         {
             Debug.Log("id:" + key + " index:" + _dictPos2FishIndex[key]);
         }
@@ -1866,7 +1857,6 @@ public class MainUI : BaseUIForm
             }
         }
         chestId = jd[indexPos].TryGetInt("Id");
-        int diamond = jd[indexPos].TryGetInt("Diamond");
         Dictionary<string, string> postDir = new Dictionary<string, string>();
         postDir.Add("uid", UserInfoModel.Instance.UserId);
         postDir.Add("id", chestId.ToString());

@@ -89,7 +89,7 @@ public class PersonalCenterUI : BaseUIForm
 
         Dictionary<string, string> dic = new Dictionary<string, string>
         {
-            { "uid", UserInfoModel.Instance.UserId.ToString() },
+            { "uid", UserInfoModel.Instance.UserId },
             { "version", "1.0.2" },
             { "device", ChannelUtils.GetPlatformString() }
         };
@@ -128,7 +128,7 @@ public class PersonalCenterUI : BaseUIForm
                 {
                     RewardGetUI ui = UIManager.Instance.OpenUiForm<RewardGetUI>();
                     string tip = StringUtils.Format("昨日最高分红：{0} {1}钻石", user.YestdMaxUserName, user.YestMaxCount);
-                    ui.SetUIProperties(RewardUIType.Diamond_Apprentice, user.YestReward, user.CurDiamonds, (float)user.YestDefeatPer, tip);
+                    ui.SetUIProperties(RewardUIType.Diamond_Apprentice, user.YestReward, user.CurDiamonds, user.YestDefeatPer, tip);
                 }
             }
             PlayerDataManager.IsShowApprentice = true;

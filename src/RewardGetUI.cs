@@ -407,6 +407,6 @@ public class RewardGetUI : BaseUIForm
         var width = (int)(p2.x);
         var height = (int)(Screen.height - p1.y);
 
-        return new Rect((int)x, (int)y, (int)width, (int)height);
+        return new Rect(x, y, width, height);
     }
 }

@@ -138,7 +138,7 @@ public class ShareManager : MonoBehaviour
             }
 
         }
-        catch (Exception e)
+        catch (Exception)
         {
             return;
         }

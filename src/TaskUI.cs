@@ -95,7 +95,7 @@ public class TaskUI : BaseUIForm
     /// </summary>
     private void RequestSign()
     {
-        NetworkUtils.SendHttpPostRequest("https://service.example/api/coin/sign", NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId.ToString()), RequestSignCallback,true);
+        NetworkUtils.SendHttpPostRequest("https://service.example/api/coin/sign", NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId), RequestSignCallback,true);
     }
 
     private void RequestSignCallback(UnityWebRequest uwr)
@@ -127,7 +127,7 @@ public class TaskUI : BaseUIForm
     /// </summary>
     private void RequestTask()
     {
-        NetworkUtils.SendHttpPostRequest("https://service.example/api/task/index", NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId.ToString()), RequestTaskCallback,true);
+        NetworkUtils.SendHttpPostRequest("https://service.example/api/task/index", NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId), RequestTaskCallback,true);
     }
 
     private void RequestTaskCallback(UnityWebRequest uwr)
@@ -255,8 +255,7 @@ public class TaskUI : BaseUIForm
 
         if (false == _isSignedToday)
         {
-            int reward = _rewardCount;
-            UIManager.Instance.OpenUiForm<RewardGetUI>().SetUIProperties(RewardUIType.Diamond_Normal, reward, UserInfoModel.Instance.CurDiamonds, true, SignDouble);
+            UIManager.Instance.OpenUiForm<RewardGetUI>().SetUIProperties(RewardUIType.Diamond_Normal, _rewardCount, UserInfoModel.Instance.CurDiamonds, true, SignDouble);
         }
     }
     /// <summary>

@@ -222,7 +222,7 @@ namespace UnityEngine
                     case JsonValueKind.Null:
                         return null;
                     case JsonValueKind.String when value.GetString() == "self":
-                        return type == typeof(GameObject) ? owner : (object)owner.GetComponent(type);
+                        return type == typeof(GameObject) ? owner : owner.GetComponent(type);
                     case JsonValueKind.String:
                         return Resources.Load(value.GetString(), type);
                 }
@@ -255,7 +255,7 @@ namespace UnityEngine
             }
             if (IsAsset(type))
             {
-                return type == typeof(Sprite) ? Sprite.Blank(name) : type == typeof(AudioClip) ? AudioClip.Blank(name) : (object)Texture2D.Blank(name);
+                return type == typeof(Sprite) ? Sprite.Blank(name) : type == typeof(AudioClip) ? AudioClip.Blank(name) : Texture2D.Blank(name);
             }
             if (typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type) && chain.Find(type.IsInstanceOfType) is Component ancestor)
             {
