@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 40-44: ads, analytics and APK hand-off, shares, audio, developer test scripts. Image
+    /// Ads, analytics and APK hand-off, shares, audio, developer test scripts. Image
     /// shares from the share and certificate screens are in SettingsShareTests.
     /// </summary>
     public class HandlersTests

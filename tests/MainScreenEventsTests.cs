@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 17-23: chests, random events and the speed-up, offline earnings, honour, heartbeat,
+    /// Chests, random events and the speed-up, offline earnings, honour, heartbeat,
     /// tutorial, user bar.
     /// </summary>
     public class MainScreenEventsTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 24-31: shop, sign-in, tasks, lottery, mines, profile, cash-out, withdrawal records.
+    /// Shop, sign-in, tasks, lottery, mines, profile, cash-out, withdrawal records.
     /// </summary>
     public class ScreensTests
     {

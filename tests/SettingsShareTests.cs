@@ -13,7 +13,7 @@ using ZXing.QrCode;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 32-39: settings, binding, panels, log out, disciples, share, certificate, tips.
+    /// Settings, binding, panels, log out, disciples, share, certificate, tips.
     /// </summary>
     public class SettingsShareTests
     {

@@ -12,14 +12,13 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 1-9: start-up and sign-in; the version answers, config count, saved login and the
+    /// Start-up and sign-in; the version answers, config count, saved login and the
     /// response and JSON parsers they rest on.
     /// </summary>
     public class StartTests
     {
         const string AgreeTip = "请阅读并同意用户协议和隐私政策";
 
-        // Job 1
         [Fact]
         public void LaunchFillsLoadingBarLoadsFishAndChecksVersion()
         {
@@ -35,7 +34,7 @@ namespace Tests
             Assert.Null(Game.Form<UpdateUI>());
         }
 
-        // Job 1, offline branch
+        // Offline branch
         [Fact]
         public void OfflineLaunchWaitsWithTipAndLoaderUntilNetworkReturns()
         {
@@ -50,7 +49,7 @@ namespace Tests
             Assert.Null(Game.Find("loading(Clone)"));
         }
 
-        // Job 2 and the version answers: update 2 opens the prompt; "later" goes on, forced quits.
+        // The version answers: update 2 opens the prompt; "later" goes on, forced quits.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -68,7 +67,6 @@ namespace Tests
             Assert.Equal(!force, Game.WaitUntil(() => Game.Find("_objLogin") != null, 5));
         }
 
-        // Job 3
         [Fact]
         public void RemoteConfigReplacesShippedTableBeforeLogin()
         {
@@ -109,7 +107,7 @@ namespace Tests
             Assert.Equal(0, StartUI.ConfigCount);
         }
 
-        // Job 4 and the saved login
+        // Guest login and the saved login
         [Fact]
         public void GuestLoginNeedsAgreementAndNextLaunchSignsInSilently()
         {
@@ -142,7 +140,6 @@ namespace Tests
             Assert.True(Game.WaitUntil(() => Game.Find("_objLogin") != null), "login buttons");
         }
 
-        // Job 5
         [Fact]
         public void PhoneLoginChecksNumberCoolsDownAndComparesCode()
         {
@@ -177,7 +174,6 @@ namespace Tests
             Assert.Equal("13800138000", UserInfoModel.Instance.Phone);
         }
 
-        // Jobs 6 and 7
         [Theory]
         [InlineData("_btnQQLogin")]
         [InlineData("_btnWXLogin")]
@@ -197,7 +193,6 @@ namespace Tests
             }
         }
 
-        // Job 8
         [Fact]
         public void AgreementAndPrivacyButtonsShowTheirPage()
         {
@@ -211,7 +206,6 @@ namespace Tests
             Assert.Null(Game.Find("_objPanelContract"));
         }
 
-        // Job 9
         [Fact]
         public void AfterLoginUserInfoMainScreenDisciplesDataAndNoticeShow()
         {
