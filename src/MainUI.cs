@@ -551,7 +551,7 @@ public class MainUI : BaseUIForm
     {
         int curMaxLevel = GameManager.Instance.GetCoinMaxBuyLevel();
         FishModel currentMaxLevelFish = GameManager.Instance.GetFishModelById(curMaxLevel);
-        double baseFishPrice = GameManager.Instance.GetFishModelById(curMaxLevel).price;
+        double baseFishPrice = currentMaxLevelFish.price;
         int historyBuyCount = 0;
         if (UserInfoModel.Instance.HistoryBuyCount.ContainsKey(curMaxLevel))
         {
